@@ -1,0 +1,11 @@
+namespace VoxelEngine.FractureGenerators
+{
+	public class WoodFracturer : StoneFracturer
+	{
+		public WoodFracturer (int dx, int dy, int dz, float cellVolume) : base(dx, dy, dz, cellVolume, 0.2f)
+		{
+			massPerVolume = 0.1f;
+			drag = 0.5f;
+		}
+	}
+}

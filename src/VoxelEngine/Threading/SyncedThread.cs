@@ -1,0 +1,86 @@
+using System;
+using System.Threading;
+namespace VoxelEngine.Threading
+{
+    /// <summary>
+    /// Runs DoWork on one dedicated background thread, one job per StartWork and FinishWork pair.
+    /// StartWork must not be called again before FinishWork returns.
+    /// </summary>
+    public abstract class SyncedThread
+    {
+        private Thread th;
+        private AutoResetEvent reset;
+        private AutoResetEvent startEvent;
+        private Exception ex;
+        private bool keepAlive;
+        private bool m_isWorking;
+        public SyncedThread()
+        {
+            startEvent = new AutoResetEvent(false);
+            reset = new AutoResetEvent(false);
+            keepAlive = true;
+            th = new Thread(ThreadMain);
+            th.Start();
+        }
+        public bool IsWorking { get { return m_isWorking; } }
+        private void ExecutionFinished(bool m_isWorking) { this.m_isWorking = m_isWorking; }
+        public void StartWork()
+        {
+            // IsWorking is set before the signal, so it reads true until the worker's finally
+            // block clears it.
+            ExecutionFinished(true);
+            OnWorkStart();
+            reset.Reset();
+            startEvent.Set();
+        }
+        public void FinishWork()
+        {
+            // Blocks until the worker signals. An exception thrown by DoWork is rethrown here on
+            // the caller's thread, and OnWorkDone is then skipped.
+            reset.WaitOne();
+            if (ex != null)
+                throw ex;
+            OnWorkDone();
+        }
+        protected virtual void OnWorkStart() { }
+
+        protected virtual void OnWorkDone() { }
+
+        /// <summary>
+        /// The worker polls this flag every 100 ms while idle, so the thread ends within about that
+        /// time once no job is pending.
+        /// </summary>
+        public void Stop()
+        {
+            keepAlive = false;
+        }
+
+        private void ThreadMain()
+        {
+            while (keepAlive)
+            {
+                // If Stop is seen while waiting, the break still lets DoWork run once more before
+                // the outer loop exits.
+                while (!startEvent.WaitOne(100))
+                    if (!keepAlive) break;
+
+                try
+                {
+                    ex = null;
+                    DoWork();
+                }
+                catch (Exception ex)
+                {
+                    this.ex = ex;
+                }
+                finally
+                {
+                    ExecutionFinished(false);
+                    reset.Set();
+                }
+            }
+        }
+
+        protected abstract void DoWork();
+    }
+}

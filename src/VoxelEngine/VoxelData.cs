@@ -1,0 +1,122 @@
+using UnityEngine;
+
+namespace VoxelEngine
+{
+    /// <summary>
+    /// Base for voxel grids of size dx by dy by dz. A value of 0 means empty.
+    /// </summary>
+    public abstract class VoxelData
+    {
+        protected int dx, dy, dz;
+        public IntRect bounds;
+
+        public IntRect destructableBounds;
+
+        public VoxelData(int dx, int dy, int dz)
+        {
+            this.dx = dx; this.dy = dy; this.dz = dz;
+        }
+
+        public int Dx
+        {
+            get { return dx; }
+        }
+        public int Dy
+        {
+            get { return dy; }
+        }
+        public int Dz
+        {
+            get { return dz; }
+        }
+
+
+        public abstract void Clear();
+        public abstract int GetData(int x, int y, int z);
+        public abstract void SetData(int x, int y, int z, int value);
+        public abstract int GetHeight(int x, int z);
+
+        /// <summary>
+        /// Copies only the overlapping corner from the origin. For example, a 10x4x10 source into
+        /// an 8x8x8 target copies 8x4x8 cells.
+        /// </summary>
+        public virtual void CopyTo(VoxelData data)
+        {
+            int x, y, z;
+
+            int dx = Mathf.Min(data.dx, this.dx);
+            int dy = Mathf.Min(data.dy, this.dy);
+            int dz = Mathf.Min(data.dz, this.dz);
+
+            for (y = 0; y < dy; y++)
+                for (z = 0; z < dz; z++)
+                    for (x = 0; x < dx; x++)
+                    {
+                        int newData = GetData(x, y, z);
+                        data.SetData(x, y, z, newData);
+                    }
+        }
+
+        public virtual void CopyTo(VoxelData data, IntRect sourceRect, IntRect targetRect)
+        {
+            // x and z are passed swapped into the callback, so each target cell is rebuilt from
+            // the source cell at the same offset from the source rect's corner.
+            targetRect.ForEach((x, y, z) =>
+            {
+                data.SetData(z, y, x, this.GetData(z - targetRect.x1 + sourceRect.x1, y - targetRect.y1 + sourceRect.y1, x - targetRect.z1 + sourceRect.z1));
+            });
+        }
+
+        /// <summary>
+        /// Shrinks bounds to the filled cells, and destructableBounds to the filled cells without
+        /// bit 0x2000000. Cells outside the current bounds are not scanned unless recalculate is
+        /// set.
+        /// </summary>
+        public virtual void UpdateBounds(bool recalculate)
+        {
+
+            if (bounds == null || recalculate)
+                bounds = new IntRect(0, 0, 0, Dx - 1, Dy - 1, Dz - 1);
+
+            if (destructableBounds == null)
+                destructableBounds = bounds.Clone();
+            int i = 0;
+            // -1 marks an axis that is still unset. If every cell is empty, the result stays -1,
+            // apart from y2, which becomes 0.
+            var result = new IntRect(-1);
+            var result2 = new IntRect(-1);
+            bounds.ForEach((x, y, z) =>
+            {
+                int d = GetData(x, y, z);
+                if (d == 0) return;
+                if (result.x1 == -1 || x < result.x1) result.x1 = x;
+                if (x > result.x2) result.x2 = x;
+
+                if (result.y1 == -1 || y < result.y1) result.y1 = y;
+                if (y > result.y2) result.y2 = y;
+
+                if (result.z1 == -1 || z < result.z1) result.z1 = z;
+                if (z > result.z2) result.z2 = z;
+
+
+
+                if ((d & 0x2000000) == 0)
+                {
+                    if (result2.x1 == -1 || x < result2.x1) result2.x1 = x;
+                    if (x > result2.x2) result2.x2 = x;
+
+                    if (result2.y1 == -1 || y < result2.y1) result2.y1 = y;
+                    if (y > result2.y2) result2.y2 = y;
+
+                    if (result2.z1 == -1 || z < result2.z1) result2.z1 = z;
+                    if (z > result2.z2) result2.z2 = z;
+                }
+            });
+            result.y2 = Mathf.Min(Dy - 1, result.y2 + 1);//+1 for fixing Artifacts when testing is there is voxel above
+            result2.y2 = Mathf.Min(Dy - 1, result2.y2 + 1);
+            bounds = result; destructableBounds = result2;
+        }
+
+
+    }
+}
