@@ -3,7 +3,6 @@ using UnityEngine;
 using VoxelEngine;
 using VoxelEngine.TileEngine;
 using VoxelEngine.VoxelDataStructures;
-using VoxelCombat;
 namespace VoxelPhysics
 {
     public class PhysicsHelper

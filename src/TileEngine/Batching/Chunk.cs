@@ -123,10 +123,10 @@ namespace TileEngine.Batching
                                         {
                                             // Destroyed tiles are taken out of their cell here and
                                             // add nothing to the mesh.
-                                            map.DestroyTile(t);
+                                            map.CallTileDestroyed(t);
                                             t.UpdateCollider(); // Update collider to remove gameobject
                                             cell.RemoveTile(z);
-                                            t.DismountFromCell();
+                                            t.Destroy();
                                             continue;
                                         }
                                         if (t.resource != null)
@@ -156,7 +156,7 @@ namespace TileEngine.Batching
                             }
                             if (cell.dirty)
                             {
-                                cell.Solidify();
+                                cell.InitializeBlocking();
                             }
                         }
                     }

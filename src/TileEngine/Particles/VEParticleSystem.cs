@@ -1,11 +1,12 @@
 using System.Linq;
 using TileEngine.TileMap;
 using UnityEngine;
+using VoxelEngine.TileEngine.Particles;
 
 namespace TileEngine.Particles
 {
 	/// <summary>
-	/// Particle system that spreads add actions round-robin over ParticleWorker instances and draws
+	/// Particle system that spreads add actions round-robin over ParticleSystemHandler instances and draws
 	/// their meshes.
 	/// </summary>
 	public class VEParticleSystem
@@ -57,7 +58,7 @@ namespace TileEngine.Particles
 				return;
 			}
 			
-			_koWorkers[_currentWorker].EnqueueAction(action);
+			_koWorkers[_currentWorker].EmitParticle(action);
 			
 			_currentWorker = (_currentWorker + 1) % _koWorkers.Length;
 		}
@@ -69,10 +70,10 @@ namespace TileEngine.Particles
 			// Each worker gets an equal share; the remainder of the division is dropped.
 			int splits = maxParticles / processorCount;
             
-			_koWorkers = new ParticleWorker[processorCount];
+			_koWorkers = new ParticleSystemHandler[processorCount];
 			for (int i = 0; i < _koWorkers.Length; i++)
 			{
-				_koWorkers[i] = new ParticleWorker(map, splits);
+				_koWorkers[i] = new ParticleSystemHandler(map, splits);
 			}
 		}
 		
@@ -114,19 +115,19 @@ namespace TileEngine.Particles
 			foreach (var t in _koWorkers)
 			{
 				t.FinishWork();
-                _liveSplatterCount += t.LiveSplatter;
+                _liveSplatterCount += t.livingParticles;
 			}
 			foreach (var t in _koWorkers)
 			{
 			    // Empty meshes are skipped rather than drawn.
-			    if (t.WorkerMesh.vertexCount <= 0) continue;
-				Graphics.DrawMesh(t.WorkerMesh, Matrix4x4.identity, _material, 12, Camera.main, 0, null, true, true);
+			    if (t.mesh.vertexCount <= 0) continue;
+				Graphics.DrawMesh(t.mesh, Matrix4x4.identity, _material, 12, Camera.main, 0, null, true, true);
 			}
 		}
 
 		private Particle _dummyParticle;
 		private Material _material;
-		private ParticleWorker[] _koWorkers;
+		private ParticleSystemHandler[] _koWorkers;
 		private int _currentWorker;
 		private int _maxParticles;
 		private bool _inUpdate;

@@ -3,7 +3,6 @@ using TileEngine.Batching;
 using TileEngine.TileMap;
 using UnityEngine;
 using VoxelEngine;
-using VoxelEngine.Services.Native;
 
 namespace TileEngine.TileMap
 {
@@ -115,7 +114,7 @@ namespace TileEngine.TileMap
             if (_chunks != null)
                 foreach (var t in _chunks)
                 {
-                    t.OnInvalidate();
+                    t.Release();
                 }
             // Drops references so the manager can't be used after the map goes.
             _chunks = null;

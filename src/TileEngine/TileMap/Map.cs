@@ -408,7 +408,7 @@ namespace TileEngine.TileMap
 				for (int i = 0; i < map.Length; i++)
 					map[i].Dispose();
 			if(chunkmanager != null)
-				chunkmanager.Dispose();
+				chunkmanager.OnInvalidate();
 			chunkmanager = null;
 			map = null;
 			TileDestroyed = null;

@@ -122,132 +122,9 @@ namespace TileEngine.TileMap
 		}
 		public void ConvertToParticles(VoxelModification shape, VEParticleSystem system, int downSample, int downSampleFloor, AddParticleHandler action)
 		{
-			// Layer 0 (the floor) uses a single slice at the shape's near z to produce dust
-			// particles instead of per-voxel particles.
-			if (mapposition.y == 0)
-			{
-				DoActionOnShape(shape, (tile, bounds) =>
-				{
-					VoxelData data = tile.resource.voxelData;
-					VoxelSlice slice = data.GetVoxelSlice(0, 0, bounds.z1);
-
-					// The walk is padded by 32 plus the shape size, and its direction is flipped
-					// for rotations 2 and 3, so the whole rotated range is covered.
-					int difx = 32 + shape.bounds.Dx,
-						difz = 32 + shape.bounds.Dz;
-					if (tile.rotation == 2)
-						difz = -difz;
-					else if (tile.rotation == 3)
-						difx = -difx;
-
-					int xstart = bounds.x1 - difx;
-					int zstart = bounds.z1 - difz;
-
-					Vector3 basepos = tile.VoxelToWorld(bounds.x1, downSample * (bounds.y1 / downSample), bounds.z1) - new UnityEngine.Vector3(
-						(bounds.x1 % downSample >= downSample * .5f) ? (-downSample * .7f) : 0,
-						0, 
-						(bounds.z1 % downSample >= downSample * .5f) ? (-downSample * .7f) : 0);
-					basepos -= UnityEngine.Vector3.right * (float)Math.Sqrt(0.9f);
-					basepos -= UnityEngine.Vector3.forward * (float)Math.Sqrt(0.9f);
-
-					system.ambientColor = Color.white;
-
-
-					if (tile.rotation == 0)
-						system.AddParticle(.03f, basepos, new Color32(107, 69, 53, 255), 1, new Vector3(0.1f, .6f, 0.1f));
-
-					system.ambientColor = slice.GetColor(bounds.x1, bounds.z1);
-
-					Vector3 pos = basepos;
-					// This loop only keeps its last offset; pos ends up at basepos minus
-					// (n-1)*0.035 on z.
-					for (int i = 0; i < (int)((float)bounds.Dx / 8f); i++)
-						pos = basepos + new UnityEngine.Vector3(0, 0, -i * 0.035f);
-					system.AddParticle(2.3f, pos, new Color32(191, 135, 97, 255), 0,
-						new Vector3(-0.05f, -1.5f, -.05f) + new UnityEngine.Vector3(
-						UnityEngine.Random.value - UnityEngine.Random.value, 
-						-UnityEngine.Random.value, 0) * .1f);
-
-					XYZ cell_start = new XYZ(xstart, bounds.y1, zstart),
-						cell_end = new XYZ(xstart + difx, bounds.y1, zstart + difz);
-					XYZ.WalkCells(cell_start, cell_end, (x, y, z) =>
-						{
-							int shapecolor = slice.GetData(bounds.x1 + x, bounds.z1 + z);
-
-							if (shapecolor != slice.emptyValue)
-							{
-								system.ambientColor = slice.GetColor(x, bounds.z1 + z);
-
-								Vector3 particlepos = basepos + new UnityEngine.Vector3(
-									x * 2 * 0.095f, 0, z * 2 * 0.075f);
-
-
-								// Only the final sum matters: 0+1+...+6 = 21 steps of 0.2, so
-								// particlepos moves 4.2 along z.
-								for (int i = 0; i < 7; i++)
-									particlepos = particlepos + new Vector3(0, 0, i * 0.2f);
-								system.AddParticle(.03f, particlepos, new Color32(191, 135, 97, 255), 0, 
-									new Vector3(-0.05f, -1.5f, -.3f) + new UnityEngine.Vector3(
-									UnityEngine.Random.value - UnityEngine.Random.value, 
-									-UnityEngine.Random.value, 0) * .1f);
-
-							}
-						});
-				});
-			}
-			else
-				DoActionOnShape(shape, (tile, bounds) =>
-				{
-					VoxelData data = tile.resource.voxelData;
-
-					//no slicing needed when there is no rotation
-					if (tile.rotation == 0)
-					{
-						for (int x = bounds.x1; x <= bounds.x2; ++x)
-							for (int y = bounds.y1; y <= bounds.y2; ++y)
-								for (int z = bounds.z1; z <= bounds.z2; ++z)
-								{
-									int shapecolor = shape.GetColor(x, y, z);
-
-									if (shapecolor != shape.emptyValue)
-									{
-										Vector3 pos = tile.VoxelToWorld(x, downSample * (y / downSample), z) - new UnityEngine.Vector3(0, y == 0 ? downSample * (downSample * 0.5f) : 0, 0);
-										action(this, system, data, x, y, z, ref pos, downSample, downSampleFloor);
-									}
-								}
-
-					}
-					else
-					{
-						//the starting values for x and z depend on the rotation
-						//the extra values are needed so it is guaranteed that we
-						//walked the whole range after rotation
-						int difx = 32 + shape.bounds.Dx,
-							difz = 32 + shape.bounds.Dz;
-						if (tile.rotation == 2)
-							difz = -difz;
-						else if (tile.rotation == 3)
-							difx = -difx;
-
-						int xstart = bounds.x1 - difx;
-						int zstart = bounds.z1 - difz;
-
-						XYZ cell_start = new XYZ(xstart, bounds.y1, zstart),
-							cell_end = new XYZ(xstart + difx, bounds.y2, zstart + difz);
-						XYZ.WalkCells( cell_start, cell_end, (x, y, z) =>
-						{
-							int shapecolor = shape.GetColor(bounds.x1 + x, bounds.y1 + y, bounds.z1 + z);
-
-							if (shapecolor != shape.emptyValue)
-							{
-								Vector3 pos = tile.VoxelToWorld(bounds.x1 + x, downSample * ((bounds.y1 + y) / downSample), bounds.z1 + z) - new UnityEngine.Vector3((x % downSample < downSample * .5f ? (-downSample * .7f) : 0),
-														y == 0 ? downSample * (downSample * 0.33f) : 0, (z % downSample < downSample * .5f) ? (-downSample * .7f) : 0);
-
-								action(this, system, data, bounds.x1 + x, bounds.y1 + y, bounds.z1 + z, ref pos, downSample, downSampleFloor);
-							}
-						});
-					}
-				});
+			// Layer 0 (the floor) samples with its own step.
+			DoActionOnShape(shape, (tile, bounds) =>
+				tile.ConvertToParticles(shape, bounds, system, mapposition.y == 0 ? downSampleFloor : downSample, action));
 		}
 
 		//applies the modification to each tile in the cell that intersects the shape
@@ -276,7 +153,7 @@ namespace TileEngine.TileMap
 
 				float outdis;
 				Vector3 outnorm;
-				if (t.IntersectRay(ref ray, maxDistance, out outdis, out outnorm))
+				if (t.Intersect(ref ray, maxDistance, out outdis, out outnorm))
 				{
 					if (outdis < dis)
 					{
@@ -357,7 +234,7 @@ namespace TileEngine.TileMap
 		{
 			if(tiles != null)
 				foreach (Tile t in tiles)
-					t.Dispose();
+					t.Destroy();
 			// The cell must not be used after Dispose, since TileCount would then throw.
 			tiles = null;
 			map = null;

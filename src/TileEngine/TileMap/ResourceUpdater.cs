@@ -165,8 +165,8 @@ namespace TileEngine.TileMap
 				data.bounds = modified.bounds.Clone();
 				data.destructableBounds = modified.destructableBounds.Clone();
 				modified.CopyTo(data);
-				modifiedData = modified.boundsModified;
-				modified.boundsModified = false;
+				modifiedData = modified.needsRebuild;
+				modified.needsRebuild = false;
 			}
 
 			//if the bounds update (because of a modification)
@@ -182,7 +182,7 @@ namespace TileEngine.TileMap
 				tile.UpdateBounds();
 			}
 
-			renderer.SetBottomCenter(tile.bounds.center);
+			renderer.SetOffset(tile.bounds.center);
 			renderer.SetScale(resource.scale / Mathf.Max(resource.voxelData.Dx, resource.voxelData.Dz));
 
 			// x1 == -1 marks bounds with no voxels left; the tile then blocks and hides nothing.

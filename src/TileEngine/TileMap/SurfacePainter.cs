@@ -41,7 +41,7 @@ namespace TileEngine.TileMap
 			IntRect intersected = tile.WorldToVoxelBounds(ref modification.bounds);
 			intersected.Clip(tile.resource.voxelData.bounds);
 
-			if(modification.type == VoxelModificationType.Destruction)
+			if(modification.type == VoxelModificationType.Remove)
 				RemoveAll(intersected, modification);
 			else if(modification.type == VoxelModificationType.Paint)
 				PaintAll(intersected, modification);

@@ -212,13 +212,13 @@ namespace TileEngine.TileMap
                                 // The particle is built later. The delegate captures the loop
                                 // variables, so it resolves the position with whatever values they
                                 // hold at the moment it runs.
-                                system.Add(delegate(ref Vector3 pos, ref Color32 particleColor, ref Vector3 normal)
+                                system.Add(delegate(ref TileEngine.Particles.Particle particle)
                                 {
-                                    VoxelToWorld(sampleX, sampleY, sampleZ, ref pos);
-                                    particleColor = color;
+                                    VoxelToWorld(sampleX, sampleY, sampleZ, ref particle.position);
+                                    particle.color = color;
 
 
-                                    action(ref pos, ref particleColor, ref normal);
+                                    action(ref particle);
                                 });
                             }
                         }
@@ -360,7 +360,7 @@ namespace TileEngine.TileMap
                 {
                     if( resource.mesh == null) resource.mesh = new Mesh();
 
-                    resource.meshData[0].Write(resource.mesh);
+                    resource.meshData[0].Apply(resource.mesh);
                     
                     
                     resource.meshData = null;

@@ -172,7 +172,7 @@ namespace VoxelEngine.FractureGenerators
 
 			resource.Clear();
 			// Rebuilds the remaining data, keeping only voxels whose group touches the ground.
-			resource.remainingRLE = VoxelEngine.VoxelDataStructures.RLEVoxelData.Create(voxelData, ground, delegate(int x, int y, int z) { return indexToGroup[GetCellId(x, y, z)].touchesGround; });
+			resource.baseData = VoxelEngine.VoxelDataStructures.RLEVoxelData.Create(voxelData, ground, delegate(int x, int y, int z) { return indexToGroup[GetCellId(x, y, z)].touchesGround; });
 		}
 
 		public void RemoveAndQueueFractureFragments(Tile tile, VoxelData voxelData)

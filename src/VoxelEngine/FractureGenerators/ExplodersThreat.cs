@@ -24,9 +24,9 @@ namespace VoxelEngine.FractureGenerators
 			bounds.Clip(voxelData.bounds);
 
 			int[] bondCounts = new int[fractureGenerator.Cells];
-			bounds.ForEach(delegate(Point p)
+			bounds.ForEach(delegate(int x, int y, int z)
 			{
-				int cellId = fractureGenerator.GetCellId(p.x, p.y, p.z);
+				int cellId = fractureGenerator.GetCellId(x, y, z);
 
 				// count the bonds
 				++bondCounts[cellId];

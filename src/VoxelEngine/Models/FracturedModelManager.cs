@@ -250,7 +250,7 @@ namespace VoxelEngine.Models
 			return frac;
 		}
 
-		internal GameObject CreateFracturedModel(Vector3 loc, FractureVoxelData fd, float scale)
+		internal GameObject CreateFracturedModel(Vector3 loc, Exploder fd, float scale)
 		{
 			buffer.SetScale(scale);
 			extractor.ExtractSurface(buffer, fd, true, null);
@@ -293,7 +293,7 @@ namespace VoxelEngine.Models
 				bc.enabled = true;
 			}
 			// Dividing by volumeScale keeps mass the same at any resolution.
-			rb.mass = fd.GetFractureMass()*fd.GetFractureGenerator().MassPerVolume/volumeScale;
+			rb.mass = fd.GetBondCount()*fd.GetFractureGenerator().MassPerVolume/volumeScale;
 			rb.drag = fd.GetFractureGenerator().Drag;
 
 			// Throws if the pool is empty (max models 0).

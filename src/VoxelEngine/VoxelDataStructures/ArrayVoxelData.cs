@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using VoxelEngine.Utilities;
 using System;
 using VoxelEngine.Compression;
 

@@ -109,9 +109,9 @@ namespace VoxelEngine.VoxelDataStructures
                     {
                         target.bounds.Expand(x, y, z);
                         target.destructableBounds.Expand(x, y, z);
-                        // A visualizationIndex of 0 means the painted material plus flag bits 22,
-                        // 24 and 26 is stored instead of an explicit value.
-                        target.SetData(x, y, z, m.visualizationIndex == 0 ? (surface.getMaterial(x, y, z) + (1 << 26) + (1 << 22) + (1 << 24)) : m.visualizationIndex);
+                        // A color of 0 means the painted colour plus flag bits 22, 24 and 26 is
+                        // stored instead of an explicit value.
+                        target.SetData(x, y, z, m.color == 0 ? (surface.GetColor(x, y, z) + (1 << 26) + (1 << 22) + (1 << 24)) : m.color);
                     }
                 });
             }
@@ -130,7 +130,7 @@ namespace VoxelEngine.VoxelDataStructures
 
         public override void Clear()
         {
-            surface.Clear();
+            surface.Dispose();
             removals.Clear();
             insertionsSet.Clear();
             insertions.Clear();

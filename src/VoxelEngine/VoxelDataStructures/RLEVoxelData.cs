@@ -50,7 +50,7 @@ namespace VoxelEngine.VoxelDataStructures
             z -= region.z1;
             y -= region.y1;
             // SetData has no range check, unlike GetData.
-            RLE.sr(ref Data[x + z * overdraw], y, value);
+            RLE.SetValue(ref Data[x + z * overdraw], y, value);
         }
 
         public override int GetHeight(int x, int z)

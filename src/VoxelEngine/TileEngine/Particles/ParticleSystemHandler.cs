@@ -52,7 +52,7 @@ namespace VoxelEngine.TileEngine.Particles
 		/// </summary>
 		public void EmitParticle(AddParticleHandler handler)
 		{
-			particles[currentParticle].Setup();
+			particles[currentParticle].ResetParticle();
 			handler(ref particles[currentParticle]);
 			currentParticle = (currentParticle + 1) % particles.Length;
 		}
@@ -86,7 +86,7 @@ namespace VoxelEngine.TileEngine.Particles
 					
 			renderBuffer.Begin(UnityEngine.Vector3.zero);
 			for (int i = 0; i < particles.Length; i++)
-				if ((particles[i].flags & ParticleFlags.Active) != 0)
+				if ((particles[i].flags & ParticleFlags.IsAlive) != 0)
 				{
 					HandleParticle(ref particles[i]);
 				}
@@ -145,29 +145,29 @@ namespace VoxelEngine.TileEngine.Particles
 
 			UnityEngine.Ray ray = new UnityEngine.Ray(displacement.Start, displacement.Direction);
 			// bounce
-			if ((particle.flags & (ParticleFlags.CallbackOnBounce | ParticleFlags.AtRest)) == 0 && map.IntersectRay(ref ray, displacement.Magnitude(), out solution_distance, out norm, false, (particle.flags & ParticleFlags.MapObjectsOnly) == 0, false))
+			if ((particle.flags & (ParticleFlags.NoCollisions | ParticleFlags.IsStatic)) == 0 && map.IntersectRay(ref ray, displacement.Magnitude(), out solution_distance, out norm, false, (particle.flags & ParticleFlags.CollideWithProps) == 0, false))
 			{
-				if ((particle.flags & ParticleFlags.Splatter) != 0)
+				if ((particle.flags & ParticleFlags.IsSplatter) != 0)
 				{
 					Splatter(ref particle, ref ray, ref norm, solution_distance);
 					return;
 				}
 				else
 				{
-					if ((particle.flags & ParticleFlags.Decal) != 0)
+					if ((particle.flags & ParticleFlags.DestroyOnCollision) != 0)
 						particle.flags = ParticleFlags.None;
 					else
 					{
 						// Reflected speed is halved. If its vertical part is below 1 and the
 						// surface normal has a y part, the particle stops and rests instead of
 						// bouncing.
-						UnityEngine.Vector3 newVelocity = UnityEngine.Vector3.Reflect(particle.velocity, norm) * 0.5f;
+						UnityEngine.Vector3 newVelocity = UnityEngine.Vector3.Reflect(particle.Velocity(), norm) * 0.5f;
 						if (UnityEngine.Mathf.Abs(newVelocity.y) < 1 && norm.y != 0)
 						{
 							displacement.x2 += newVelocity.x * lastDeltaTime;
 							displacement.y2 += newVelocity.y * lastDeltaTime;
 							displacement.z2 += newVelocity.z * lastDeltaTime;
-							particle.flags |= ParticleFlags.AtRest;
+							particle.flags |= ParticleFlags.IsStatic;
 							particle.vy = particle.vx = particle.vz = 0;
 						}
 						else
@@ -196,7 +196,7 @@ namespace VoxelEngine.TileEngine.Particles
 
 			particle.color.a = particle.EmissionLevel;
 
-			if ((particle.flags & ParticleFlags.Splatter) != 0)
+			if ((particle.flags & ParticleFlags.IsSplatter) != 0)
 				livingCount++;
 			
 			renderBuffer.AddFace(ref particle.position, BlockFace.Top, ref particle.color, particle.size, particle.size, particle.size);

@@ -3,8 +3,6 @@ using VoxelEngine.Renderers;
 using VoxelPhysics;
 using VoxelEngine;
 using VoxelEngine.VoxelDataStructures;
-using VoxelEditor.FileFormats;
-using VoxelEditor.Adapters;
 using UnityEngine;
 using VoxelEditor.Nodes;
 

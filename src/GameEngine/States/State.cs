@@ -1,0 +1,9 @@
+namespace GameEngine.States
+{
+    /// <summary>
+    /// Game state held on an IStateMachine's stack.
+    /// </summary>
+    public class State
+    {
+    }
+}
