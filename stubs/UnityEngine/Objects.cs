@@ -155,14 +155,19 @@ namespace UnityEngine
 
         public new string name { get { return gameObject.name; } set { gameObject.name = value; } }
 
+        /// <summary>Like Unity, reparenting keeps the world position and rotation.</summary>
         public Transform parent
         {
             get { return m_parent; }
             set
             {
+                Vector3 worldPosition = position;
+                Quaternion worldRotation = rotation;
                 if (m_parent != null) m_parent.children.Remove(this);
                 m_parent = value;
                 if (value != null) value.children.Add(this);
+                position = worldPosition;
+                localRotation = value == null ? worldRotation : Quaternion.Inverse(value.rotation) * worldRotation;
             }
         }
 
@@ -171,20 +176,27 @@ namespace UnityEngine
 
         public Transform Find(string n) { return children.FirstOrDefault(c => c.name == n); }
 
-        public Quaternion rotation { get { return localRotation; } }
-        public Vector3 forward { get { return localRotation * Vector3.forward; } }
-        public Vector3 up { get { return localRotation * Vector3.up; } }
+        public Quaternion rotation { get { return m_parent == null ? localRotation : m_parent.rotation * localRotation; } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
 
         /// <summary>World position through the parents' position, rotation and scale.</summary>
         public Vector3 position
         {
             get { return m_parent == null ? localPosition : m_parent.TransformPoint(localPosition); }
-            set { localPosition = m_parent == null ? value : value - m_parent.position; }
+            set { localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
         }
 
         public Vector3 TransformPoint(Vector3 p)
         {
-            return position + localRotation * Vector3.Scale(localScale, p);
+            Vector3 local = localPosition + localRotation * Vector3.Scale(localScale, p);
+            return m_parent == null ? local : m_parent.TransformPoint(local);
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 local = (m_parent == null ? p : m_parent.InverseTransformPoint(p)) - localPosition;
+            return Vector3.Scale(new Vector3(1f / localScale.x, 1f / localScale.y, 1f / localScale.z), Quaternion.Inverse(localRotation) * local);
         }
     }
 }
