@@ -110,7 +110,8 @@ public class VoxelAsset : ScriptableObject
             {
                 break;
             }
-            IntRect otherBounds = other.bounds;
+            IntRect otherBounds = other.bounds.Clone();
+            otherBounds.Clip(part.bounds);
 
             otherBounds.ForEach(delegate(int x, int y, int z)
             {
