@@ -13,7 +13,7 @@ namespace VoxelEngine.FractureGenerators
 		/// <summary>
 		/// Builds one Exploder for each cell that has more than one voxel inside the clipped
 		/// bounds. With alwaysNew, each cell gets its own FractureShape and clipped cell bounds;
-		/// otherwise all cells share vmod and take their bounds from cellBounds.
+		/// otherwise all cells share vmod and take their cell bounds clipped to bounds.
 		/// </summary>
 		public static Exploder[] CreateExploders(IFractureGenerator fractureGenerator, VoxelData voxelData, IntRect bounds, Tile tile, VoxelModification vmod, Boolean alwaysNew)
 		{
@@ -28,8 +28,9 @@ namespace VoxelEngine.FractureGenerators
 			{
 				int cellId = fractureGenerator.GetCellId(x, y, z);
 
-				// count the bonds
-				++bondCounts[cellId];
+				// count the bonds (the voxels of each cell)
+				if (voxelData.GetData(x, y, z) != 0)
+					++bondCounts[cellId];
 			});
 
 			List<Exploder> exploders = new List<Exploder>();
@@ -46,7 +47,11 @@ namespace VoxelEngine.FractureGenerators
 						exploders.Add(new Exploder(fractureGenerator, voxelData, tile, vmod, cell, i, bondCounts[i]));
 					}
 					else
+					{
+						cellBounds[i] = fractureGenerator.CellBounds[i].Clone();
+						cellBounds[i].Clip(bounds);
 						exploders.Add(new Exploder(fractureGenerator, voxelData, tile, vmod, cellBounds[i], i, bondCounts[i]));
+					}
 				}
 			}
 

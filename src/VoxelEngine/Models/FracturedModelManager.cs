@@ -26,6 +26,7 @@ namespace VoxelEngine.Models
 		private SimpleRenderBuffer buffer;
 		private Material material;
 		private FractureDirector director;
+		private ClustersFes5FractureGenerator clusters;
 		private float volumeScale;
 		
 		private Dictionary<string, IFractureGenerator> fractureGenerators;
@@ -46,12 +47,13 @@ namespace VoxelEngine.Models
 			this.material = material;
 			this.map = map;
 
-			fractureGenerators = new Dictionary<string, IFractureGenerator>();
-			smallerFractureGenerators = new Dictionary<string, string>();
-			largerFractureGenerators = new Dictionary<string, string>();
+			fractureGenerators = new Dictionary<string, IFractureGenerator>(StringComparer.OrdinalIgnoreCase);
+			smallerFractureGenerators = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			largerFractureGenerators = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			extractor = new GreedySurfaceExtractor(defaultModelSize, defaultFracturedSize, defaultHeightSize);
 			director = new FractureDirector(this, defaultModelSize, defaultFracturedSize, defaultHeightSize);
 			voxelData = new ArrayVoxelData(defaultModelSize, defaultFracturedSize, defaultHeightSize);
+			clusters = new ClustersFes5FractureGenerator(this, defaultModelSize, defaultFracturedSize, defaultHeightSize);
 			buffer = new SimpleRenderBuffer(false, true);
 			RegisterFracturer("Smallwood", new SmallWoodFracturer (defaultModelSize, defaultFracturedSize, defaultHeightSize, 40*volumeScale));
 			// Chain links: a smaller or larger request follows these names; a missing link maps to
@@ -148,7 +150,7 @@ namespace VoxelEngine.Models
 		/// <param name="LargerName">Larger fracture name to be used when the fracture size is set to larger</param>
 		public void RegisterFracturer (string name, IFractureGenerator generator, string smallerName = null, string LargerName = null)
 		{
-			// Stored keys keep the given case, but lookups lower-case the name first.
+			// Names are compared without regard to case.
 			smallerFractureGenerators[name] = smallerName??name;
 			largerFractureGenerators[name] = LargerName??name;
 			fractureGenerators[name] = generator;
@@ -234,7 +236,6 @@ namespace VoxelEngine.Models
 
 		private IFractureGenerator GetFractureGenerator(string name, FractureSize size)
 		{
-			name = name.ToLower();
 			switch(size)
 			{
 			case FractureSize.Larger:
