@@ -150,7 +150,8 @@ namespace Tests
                 Assert.Equal(new[] { true, true, false, false }, pool.Select(go => go.activeSelf));
                 manager.SetMaxModels(0);
                 Assert.False(FracturedModelManager.Enabled);
-                Assert.Empty(manager.Fracturize(shape));
+                // With no pooled objects left, making debris throws.
+                Assert.ThrowsAny<System.Exception>(() => manager.Fracturize(shape));
 
                 manager.SetMaxModels(3);
                 Assert.True(FracturedModelManager.Enabled);

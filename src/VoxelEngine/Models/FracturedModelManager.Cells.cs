@@ -14,10 +14,6 @@ namespace VoxelEngine.Models
 		/// </summary>
 		private void FractureCell(MapCell cell, VoxelModification shape, FractureSize size, bool changeShapeToFractures, List<GameObject> fracturedObjects)
 		{
-			// A disabled manager leaves these tiles to the particles (Tile.ConvertToParticles).
-			if (!Enabled)
-				return;
-
 			cell.DoActionOnShape(shape, delegate(Tile tile, IntRect bounds)
 			{
 				bool fractured = false;
