@@ -34,7 +34,7 @@ namespace TileEngine
 
             GetBlockingInfo(data, TilePart.North, bx, by, z - bz, bdx, bdy, bz, ref blocked, ref hides);
             GetBlockingInfo(data, TilePart.South, bx, by, 0, bdx, bdy, bz, ref blocked, ref hides);
-            GetBlockingInfo(data, TilePart.East, x - bx, by, bz, bz, bdy, bdz, ref blocked, ref hides);
+            GetBlockingInfo(data, TilePart.East, x - bx, by, bz, bx, bdy, bdz, ref blocked, ref hides);
             GetBlockingInfo(data, TilePart.West, 0, by, bz, bx, bdy, bdz, ref blocked, ref hides);
             GetBlockingInfo(data, TilePart.Top, bx, y - by, bz, bdx, by, bdz, ref blocked, ref hides);
             GetBlockingInfo(data, TilePart.Bottom, bx, 0, bz, bdx, by, bdz, ref blocked, ref hides);

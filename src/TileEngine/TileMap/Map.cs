@@ -161,9 +161,7 @@ namespace TileEngine.TileMap
 		{ 
 			get
 			{
-				// Dividing y by 1.5 only matches layer 0 exactly; higher layers are 2 units tall,
-				// so this index can differ from GetLayer for the same height.
-				return this[(int)point.x, (int)(point.y / 1.5f), (int)point.z];
+				return this[(int)point.x, GetLayer(point.y), (int)point.z];
 			}
 		}
 
@@ -214,7 +212,7 @@ namespace TileEngine.TileMap
 		//computes the closest intersection point along a ray within a max distance.
 		public bool IntersectRay(ref Ray ray, float maxDistance, out float distance, out Vector3 normal, bool ignoreInvisible = false, bool ignoreProps = true, bool intersectCeiling = false)
 		{
-			if (intersectCeiling && ceiling.Raycast(ray, out distance))
+			if (intersectCeiling && ceiling.Raycast(ray, out distance) && distance <= maxDistance)
 			{
 				normal = Vector3.down;
 				return true;
@@ -246,11 +244,6 @@ namespace TileEngine.TileMap
 					float outdist;
 					Vector3 outnorm;
 
-					// Only the first tile of a cell is checked for IgnoreBlockingInfo; when set,
-					// the whole cell is skipped while props are ignored.
-					if (ignoreProps && mapCell.TileCount > 0 && mapCell[0] != null && mapCell[0].flags == TileFlags.IgnoreBlockingInfo)
-						return 0;
-
 					if (mapCell.IntersectRay(ref r, maxDistance, out outdist, out outnorm, ignoreProps))
 					{
 						outNormal = outnorm;
@@ -259,7 +252,6 @@ namespace TileEngine.TileMap
 					}
 					mapCell = this[x, y / 2 + 1, z];
 					if (mapCell != null 
-						&& !(ignoreProps && mapCell.TileCount > 0 && mapCell[0] != null && mapCell[0].flags == TileFlags.IgnoreBlockingInfo)
 						&& mapCell.IntersectRay(ref r, maxDistance, out outdist, out outnorm, ignoreProps))
 					{
 						outNormal = outnorm;
