@@ -46,9 +46,9 @@ namespace TileEngine.Pathfinding
 
             _map = cell.Map;
             _max = distance * 100;
-            _dx = distance * 2;
-            _dy = distance * 2;
-            _dz = distance * 2;
+            _dx = distance * 2 + 1;
+            _dy = distance * 2 + 1;
+            _dz = distance * 2 + 1;
 
             // Sized for the full cube; after clipping only a smaller part is used.
             _field = new int[_dx * _dy * _dz];
@@ -113,9 +113,9 @@ namespace TileEngine.Pathfinding
             }
 
             // Recomputed each time, since clipping for a previous cell shrank them.
-            _dx = Distance * 2;
-            _dy = Distance * 2;
-            _dz = Distance * 2;
+            _dx = Distance * 2 + 1;
+            _dy = Distance * 2 + 1;
+            _dz = Distance * 2 + 1;
             _x = cell.mapposition.x - Distance;
             _y = cell.mapposition.y - Distance;
             _z = cell.mapposition.z - Distance;
