@@ -113,6 +113,19 @@ namespace Tests
         }
 
         [Fact]
+        public void IntersectRay_gives_the_normal_of_the_face_hit_from_any_side()
+        {
+            var map = new Map(3, 3, 3);
+            Tile wall = map[1, 1, 1].AddTile(Res("wall", 8, 16, 8));
+            foreach (Vector3 d in new[] { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back })
+            {
+                var ray = new Ray(wall.bounds.center - d * 1.2f, d);
+                Assert.True(map.IntersectRay(ref ray, 3, out float distance, out Vector3 normal));
+                Assert.Equal(-d, normal);
+            }
+        }
+
+        [Fact]
         public void IntersectRay_ignores_props_only_when_asked()
         {
             var map = new Map(3, 2, 1);

@@ -260,8 +260,8 @@ namespace TileEngine.TileMap
 
 
         /// <summary>
-        ///     Performs an intersection test between a ray and the model. If the result is true, hitPos holds the offset
-        ///     from the ray origin to the hit voxel and length its distance.
+        ///     Performs an intersection test between a ray and the model. If the result is true, hitPos holds the normal
+        ///     of the face hit and length the distance to the hit voxel.
         /// </summary>
         internal bool Intersect(ref Ray ray, float distance, out float length, out Vector3 hitPos)
         {
@@ -278,7 +278,8 @@ namespace TileEngine.TileMap
                 return false;
             }
 
-            Vector3 p0v = ray.origin + ray.direction * p0;
+            // Half a voxel before the entry point, so a voxel hit on entry still gets a face normal.
+            Vector3 p0v = ray.origin + ray.direction * Mathf.Max(0, p0 - .5f * inverseVoxelsPerUnit);
 
             Vector3 v0, v1;
 
