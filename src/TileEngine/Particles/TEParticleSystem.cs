@@ -195,8 +195,8 @@ namespace TileEngine.Particles
             currentParticle = (currentParticle + 1) % maxParticles;
 
             // Update max particles
-            if (currentParticle > maxCurrentParticle)
-                maxCurrentParticle = currentParticle;
+            if (currentParticle >= maxCurrentParticle)
+                maxCurrentParticle = currentParticle + 1;
 			
 			TEParticle particle = particles[currentParticle];
 			particle.Reset();
@@ -332,7 +332,7 @@ namespace TileEngine.Particles
 			int split = workSize / threadCount + 1;
 			int threadStart = (num) * split;
 			// Inclusive end, so the loop may visit index workSize - 1 at most.
-			int threadEnd = Mathf.Min(threadStart + split, workSize - 1);
+			int threadEnd = Mathf.Min(threadStart + split - 1, workSize - 1);
 
 			Ray modRay = default(Ray);
 			for(int i = threadStart; i <= threadEnd; i++)

@@ -171,13 +171,12 @@ namespace TileEngine.TileMap
 
             Vector3 v3 = default(Vector3);
 
-            // Walks from the top down. The loop bounds stop one step short of y1, x2 and z2, so
-            // the last step-wide slab on each axis is never sampled.
-            for (y = bounds.y2; y >= bounds.y1 + step; y -= step)
+            // Walks from the top down, over every step-wide block within the bounds.
+            for (y = bounds.y2; y >= bounds.y1; y -= step)
             {
-                for (x = bounds.x1; x <= bounds.x2 - step; x += step)
+                for (x = bounds.x1; x <= bounds.x2 - downSample; x += step)
                 {
-                    for (z = bounds.z1; z <= bounds.z2 - step; z += step)
+                    for (z = bounds.z1; z <= bounds.z2 - downSample; z += step)
                     {
                         if (downSample > 0)
                         {

@@ -101,6 +101,10 @@ namespace VoxelEngine.TileEngine.Particles
 			// but its Active flag stays set.
 			if (particle.lifetime < 0)
 				return;
+
+			// A resting particle has no speed or acceleration, so it is not displaced.
+			if ((particle.flags & ParticleFlags.IsStatic) != 0)
+				particle.vx = particle.vy = particle.vz = particle.ax = particle.ay = particle.az = 0;
 			
 			UnityEngine.Vector3 norm;
 			float solution_distance;
