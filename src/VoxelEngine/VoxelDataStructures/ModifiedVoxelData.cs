@@ -75,15 +75,16 @@ namespace VoxelEngine.VoxelDataStructures
             {
                 var data = ((ArrayVoxelData)target).Data;
                 Array.Clear(data, 0, data.Length);
-                baseData.bounds.ForEach((x, y, z) => { target.SetData(x, y, z, baseData.GetData(x, y, z)); });
+                // Read through GetData, so cells hit by removals stay empty in the copy.
+                baseData.bounds.ForEach((x, y, z) => { target.SetData(x, y, z, GetData(x, y, z)); });
             }
             target.bounds = bounds.Clone();
             target.destructableBounds = destructableBounds.Clone();
 
             Vector3 v = new Vector3();
 
-            // Grows the scan region by one cell per side, clamped to the grid, so removals just
-            // outside the old bounds still mark cells.
+            // Grows the scan region by one cell per side, clamped to the grid, so insertions just
+            // outside the old bounds still add cells.
             var checkBounds = bounds.Clone();
             if (checkBounds.x1 > 0) checkBounds.x1--;
             if (checkBounds.x2 < dx - 1) checkBounds.x2++;
@@ -94,11 +95,11 @@ namespace VoxelEngine.VoxelDataStructures
             if (checkBounds.z1 > 0) checkBounds.z1--;
             if (checkBounds.z2 < dz - 1) checkBounds.z2++;
 
-            // The newest removal is applied first, so the oldest write lands last and wins where
+            // The newest insertion is applied first, so the oldest write lands last and wins where
             // shapes overlap.
-            for (int i = removals.Count - 1; i >= 0; i--)
+            for (int i = insertions.Count - 1; i >= 0; i--)
             {
-                VoxelModification m = removals[i];
+                VoxelModification m = insertions[i];
                 IntRect r = tile.WorldToVoxelBounds(ref m.bounds);
                 r.Clip(checkBounds);
                 r.ForEach((x, y, z) =>
