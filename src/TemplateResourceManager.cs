@@ -127,9 +127,7 @@ public class TemplateResourceManager : MonoBehaviour
     {
         return (int x, int y, int z, int dx, int dz, float xoffset, float yoffset, float zoffset, VoxelResource resource) =>
         {
-            // The z argument plus offset.z indexes the map's first axis, and x plus offset.x
-            // indexes its third.
-            return map[zoff + z, yoff + y, xoff + x].AddTile(resource, new Vector3(xoffset, yoffset, zoffset));
+            return map[xoff + x, yoff + y, zoff + z].AddTile(resource, new Vector3(xoffset, yoffset, zoffset));
         };
     }
 
