@@ -169,7 +169,7 @@ public class VoxelAsset : ScriptableObject
 
         VoxelEngine.VoxelDataStructures.ArrayVoxelData voxelData;
         // Odd rotations swap x and z, so a 10x4x20 source becomes 20x4x10.
-        if((rotate % 2) == 1)
+        if((rotate & 1) == 1)
         {
             voxelData = new VoxelEngine.VoxelDataStructures.ArrayVoxelData(targetBounds.Dz, targetBounds.Dy, targetBounds.Dx);
         }

@@ -95,9 +95,10 @@ public class VoxelResourceManager : MonoBehaviour
                 scale = resourceScale
             };
             resDict.Add(name, temp);
+            buildMesh(temp, !renderBottoms);
         }
         if (facing == TileFacing.North && optimize && mirror == TileMirror.None) return temp;
-        if (facing == temp.facing && optimize && facing == TileFacing.North)
+        if (facing == temp.facing && optimize && mirror == TileMirror.None)
         {
             resDict[val] = temp;
             return temp;
