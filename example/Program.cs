@@ -67,7 +67,7 @@ static class Program
         {
             int stamped = tiles.Count(t => t.groupId == i + 1);
             if (stamped > 0)
-                Console.WriteLine("template " + Templates[i][0] + ": stamped " + stamped / TileCount(templates.GetResource(Templates[i][0])) + " times");
+                Console.WriteLine("template " + Templates[i][0] + " stamped: " + stamped / TileCount(templates.GetResource(Templates[i][0])));
         }
         Console.WriteLine("chunks: " + map.Chunks.Enumerate.Count() + ", vertices drawn per frame: " + vertices + " (" + frames + " frames)");
 
