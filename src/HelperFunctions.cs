@@ -16,11 +16,12 @@ public static class HelperFunctions
     }
 
     /// <summary>
-    /// Packs r, g and b and adds 1; alpha is dropped and no flag bits are set.
+    /// Packs r, g and b and adds 1; alpha is dropped and no flag bits are set, so pure white is
+    /// stored as the nearest colour below it.
     /// </summary>
     public static int ColorToInt(ref Color32 color)
     {
-        return (color.r | (color.g << 8) | (color.b << 16)) + 1;
+        return Mathf.Min(color.r | (color.g << 8) | (color.b << 16), 0xFFFFFE) + 1;
     }
 
     public static int ToInt(Color32 color)
