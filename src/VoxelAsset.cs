@@ -110,7 +110,8 @@ public class VoxelAsset : ScriptableObject
             {
                 break;
             }
-            IntRect otherBounds = other.bounds;
+            IntRect otherBounds = other.bounds.Clone();
+            otherBounds.Clip(part.bounds);
 
             otherBounds.ForEach(delegate(int x, int y, int z)
             {
@@ -169,7 +170,7 @@ public class VoxelAsset : ScriptableObject
 
         VoxelEngine.VoxelDataStructures.ArrayVoxelData voxelData;
         // Odd rotations swap x and z, so a 10x4x20 source becomes 20x4x10.
-        if((rotate % 2) == 1)
+        if((rotate & 1) == 1)
         {
             voxelData = new VoxelEngine.VoxelDataStructures.ArrayVoxelData(targetBounds.Dz, targetBounds.Dy, targetBounds.Dx);
         }

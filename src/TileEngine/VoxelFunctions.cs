@@ -138,13 +138,12 @@ namespace TileEngine
 
         internal static SetData Mirrored(SetData dodata)
         {
-            // Mirrors x and z using dx - x, not the dx - x - 1 the rotations use.
-            return (x, y, z, dx, dz, value) => dodata(dx - x, y, dz - z, dx, dz, value);
+            return (x, y, z, dx, dz, value) => dodata(x, y, dz - z - 1, dx, dz, value);
         }
 
         internal static SetData Flipped(SetData dodata)
         {
-            return (x, y, z, dx, dz, value) => dodata(dx - x, y, z, dx, dz, value);
+            return (x, y, z, dx, dz, value) => dodata(dx - x - 1, y, z, dx, dz, value);
         }
 
         public static SetData SetValueOn(VoxelData data)

@@ -36,10 +36,10 @@ namespace VoxelEngine
 
 		public GreedySurfaceExtractor (int dx, int dy, int dz)
 		{
-			// The mask must hold the largest slice; the horizontal sides get a border of one voxel
-			// on each edge.
+			// The mask must hold the largest slice after its offset of dx+1; every side gets a
+			// border of one voxel on each edge.
 			int largestSide = Math.Max(dx+2, dz+2);
-			int largest = Math.Max(largestSide* largestSide, dy*dy);
+			int largest = Math.Max(largestSide* largestSide, (dy+2)*largestSide);
 			x = new int[3];
 			q = new int[3];
 			v = new int[3];

@@ -59,11 +59,12 @@ namespace VoxelEngine
 
         public virtual void CopyTo(VoxelData data, IntRect sourceRect, IntRect targetRect)
         {
-            // x and z are passed swapped into the callback, so each target cell is rebuilt from
-            // the source cell at the same offset from the source rect's corner.
+            // Each target cell takes the source cell at the same relative place, so a target rect
+            // twice the source's size doubles every voxel.
             targetRect.ForEach((x, y, z) =>
             {
-                data.SetData(z, y, x, this.GetData(z - targetRect.x1 + sourceRect.x1, y - targetRect.y1 + sourceRect.y1, x - targetRect.z1 + sourceRect.z1));
+                data.SetData(x, y, z, this.GetData(sourceRect.x1 + (x - targetRect.x1) * sourceRect.Dx / targetRect.Dx,
+                    sourceRect.y1 + (y - targetRect.y1) * sourceRect.Dy / targetRect.Dy, sourceRect.z1 + (z - targetRect.z1) * sourceRect.Dz / targetRect.Dz));
             });
         }
 

@@ -41,6 +41,8 @@ namespace VoxelEngine.Compression
 		{
 			if (data == null)
 				data = new int[0];
+			// GetValue counts positions from 0; the walk below counts them from 1.
+			position++;
 
 			int index = 0;
 			int count = data.Length;
@@ -163,9 +165,7 @@ namespace VoxelEngine.Compression
 					else
 					{
 						rleIndex = 0;
-						// Writing starts one layer up (offset dx*dy), so the first run lands in
-						// layer 1 rather than layer 0.
-						int index = reff + dx_dy;
+						int index = reff;
 						while(rleIndex < rle.Length)
 						{
 							int rleSize = (int)rle[rleIndex++];
