@@ -42,6 +42,9 @@ namespace Tests
             Assert.Equal(30, res.mesh.triangles.Length);
             Assert.DoesNotContain(Vector3.down, res.mesh.normals);
             Assert.All(res.mesh.colors32, c => Assert.Equal(new Color32(200, 10, 10, 0), c));
+            // Pure white is a colour too, not an empty voxel.
+            var white = TestWorld.Manager(TestWorld.Block("white", 2, 2, 2, new Color32(255, 255, 255, 255))).GetResource("white");
+            Assert.Equal(20, white.mesh.vertexCount);
         }
 
         [Fact]
