@@ -53,8 +53,6 @@ namespace UnityEngine
             this.topology = topology;
         }
 
-        public int[] GetIndices(int submesh) { return (int[])m_indices.Clone(); }
-
         /// <summary>Appends every instance's mesh into this one (one submesh), offsetting indices
         /// and applying each instance's transform when useMatrices is set.</summary>
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)

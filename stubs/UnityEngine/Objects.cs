@@ -12,8 +12,6 @@ namespace UnityEngine
     {
         public string name { get; set; }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-
         /// <summary>A GameObject is copied deeply: its hierarchy and its components.</summary>
         public static Object Instantiate(Object original)
         {
@@ -23,14 +21,6 @@ namespace UnityEngine
             copy.name = go.name + "(Clone)";
             return copy;
         }
-
-        public static void Destroy(Object obj)
-        {
-            var go = obj as GameObject;
-            if (go != null) go.DestroyHierarchy();
-        }
-
-        public static implicit operator bool(Object o) { return !ReferenceEquals(o, null); }
     }
 
     public class GameObject : Object
@@ -105,14 +95,6 @@ namespace UnityEngine
                 transform.GetChild(i).gameObject.Copy(copy.transform);
             return copy;
         }
-
-        internal void DestroyHierarchy()
-        {
-            while (transform.childCount > 0)
-                transform.GetChild(0).gameObject.DestroyHierarchy();
-            transform.parent = null;
-            lock (all) all.Remove(this);
-        }
     }
 
     public class Component : Object
@@ -125,7 +107,6 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled = true;
     }
 
     public class MonoBehaviour : Behaviour
@@ -173,8 +154,6 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-
-        public Transform Find(string n) { return children.FirstOrDefault(c => c.name == n); }
 
         public Quaternion rotation { get { return m_parent == null ? localRotation : m_parent.rotation * localRotation; } }
         public Vector3 forward { get { return rotation * Vector3.forward; } }
