@@ -14,7 +14,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Chunks_batch_the_tile_meshes_of_their_cells_where_the_tiles_stand()
+        public void ChunksBatchTheTileMeshesOfTheirCellsWhereTheTilesStand()
         {
             VoxelResource floor = Res("floor", 2), wall = Res("wall", 16);
             Map map = TestWorld.Floor(6, 2, 5, floor);
@@ -34,7 +34,7 @@ namespace Tests
         }
 
         [Fact]
-        public void A_tile_with_its_own_mesh_joins_the_chunk_untranslated()
+        public void ATileWithItsOwnMeshJoinsTheChunkUntranslated()
         {
             VoxelResource floor = Res("floor", 2);
             var map = new Map(2, 1, 1);
@@ -48,7 +48,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Physics_objects_are_kept_out_of_the_mesh_when_in_use()
+        public void PhysicsObjectsAreKeptOutOfTheMeshWhenInUse()
         {
             VoxelResource floor = Res("floor", 2), crate = Res("crate", 8), ghost = Res("ghost", 8);
             crate.asset.physicsObject = ghost.asset.physicsObject = true;
@@ -75,7 +75,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Mesh_is_rebuilt_when_dirty_into_a_pooled_mesh_unless_dirt_is_ignored()
+        public void MeshIsRebuiltWhenDirtyIntoAPooledMeshUnlessDirtIsIgnored()
         {
             VoxelResource floor = Res("floor", 2);
             Map map = TestWorld.Floor(5, 1, 1, floor);

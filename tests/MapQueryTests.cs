@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Map_answers_queries_about_the_tiles_in_its_cells()
+        public void MapAnswersQueriesAboutTheTilesInItsCells()
         {
             Map map = TestWorld.Floor(4, 3, 4, Res("floor", 8, 2, 8));
             Tile wall = map[2, 1, 1].AddTile(Res("wall", 8, 16, 8));
@@ -42,7 +42,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Indexers_and_layers_follow_the_layer_heights()
+        public void IndexersAndLayersFollowTheLayerHeights()
         {
             var map = new Map(2, 4, 2);
             Assert.Null(map[-1, 0, 0]);
@@ -59,7 +59,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IsEmptyRegion_counts_sizes_and_refuses_regions_past_the_edge()
+        public void IsEmptyRegionCountsSizesAndRefusesRegionsPastTheEdge()
         {
             var map = new Map(4, 2, 4);
             Assert.True(map.IsEmptyRegion(2, 0, 2, 2, 2, 2));
@@ -68,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IsAir_scans_the_layer_above_and_skips_non_blocking_tiles()
+        public void IsAirScansTheLayerAboveAndSkipsNonBlockingTiles()
         {
             var map = new Map(2, 2, 1);
             // A tile of layer 1 moved down one unit reaches into layer-0 heights.
@@ -87,7 +87,7 @@ namespace Tests
         [InlineData(0.5f, 1f, 0.5f, 0.4f, 0f, 0.6f, 0.4f, 0f, 0f)]      // wall on z
         [InlineData(0.5f, 0.4f, 0.5f, 0.4f, 0f, 0.6f, 0.4f, 0.14f, 0f)] // x climbed, z blocked: one step only
         [InlineData(0.5f, 1f, 0.5f, -0.5f, 0f, 2f, 0f, 0f, 0f)]          // past the map edges
-        public void AdjustMovementToAllowed_climbs_low_steps_and_stops_at_walls(float cx, float cy, float cz, float mx, float my, float mz, float ex, float ey, float ez)
+        public void AdjustMovementToAllowedClimbsLowStepsAndStopsAtWalls(float cx, float cy, float cz, float mx, float my, float mz, float ex, float ey, float ez)
         {
             var map = new Map(2, 2, 2);
             VoxelResource step = Res("step", 8, 2, 8);
@@ -100,7 +100,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IntersectRay_hits_the_ceiling_within_reach_only()
+        public void IntersectRayHitsTheCeilingWithinReachOnly()
         {
             var map = new Map(1, 3, 1);
             var ray = new Ray(new Vector3(0.5f, 1f, 0.5f), Vector3.up);
@@ -113,7 +113,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IntersectRay_gives_the_normal_of_the_face_hit_from_any_side()
+        public void IntersectRayGivesTheNormalOfTheFaceHitFromAnySide()
         {
             var map = new Map(3, 3, 3);
             Tile wall = map[1, 1, 1].AddTile(Res("wall", 8, 16, 8));
@@ -126,7 +126,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IntersectRay_ignores_props_only_when_asked()
+        public void IntersectRayIgnoresPropsOnlyWhenAsked()
         {
             var map = new Map(3, 2, 1);
             VoxelResource prop = Res("prop", 8, 16, 8);
@@ -142,7 +142,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CanMove_needs_the_side_here_and_the_facing_side_and_centre_next_door()
+        public void CanMoveNeedsTheSideHereAndTheFacingSideAndCentreNextDoor()
         {
             var map = new Map(2, 2, 2);
             Assert.True(map.CanMove(map[0, 0, 0], TilePart.Top));
@@ -159,7 +159,7 @@ namespace Tests
         }
 
         [Fact]
-        public void GetBlockingInfo_probes_each_face_and_the_centre()
+        public void GetBlockingInfoProbesEachFaceAndTheCentre()
         {
             VoxelResource full = Res("full", 8, 8, 8), flat = Res("flat", 8, 2, 8);
             Assert.Equal((TilePart.All, TilePart.All), (full.blocks, full.hides));

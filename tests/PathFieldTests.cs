@@ -14,7 +14,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PathField_leads_from_its_origin_around_walls()
+        public void PathFieldLeadsFromItsOriginAroundWalls()
         {
             Map map = TestWorld.Floor(5, 1, 5, TestWorld.Manager(TestWorld.Block("floor", 8, 2, 8, new Color32(1, 2, 3, 255))).GetResource("floor"));
             VoxelResource wall = Wall();
@@ -32,7 +32,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Straight_and_diagonal_steps_cost_100_and_150_and_never_cut_corners()
+        public void StraightAndDiagonalStepsCost100And150AndNeverCutCorners()
         {
             var map = new Map(4, 1, 4);
             map[1, 0, 0].AddTile(Wall());
@@ -44,7 +44,7 @@ namespace Tests
         }
 
         [Fact]
-        public void The_field_reaches_Distance_cells_each_way_and_no_further()
+        public void TheFieldReachesDistanceCellsEachWayAndNoFurther()
         {
             var map = new Map(9, 1, 9);
             var field = new PathField(map[4, 0, 4], 2);
@@ -58,7 +58,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Update_recomputes_the_field_around_a_new_origin()
+        public void UpdateRecomputesTheFieldAroundANewOrigin()
         {
             var map = new Map(5, 1, 5);
             var field = new PathField(map[0, 0, 0], 2);
@@ -69,7 +69,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Custom_open_check_and_penalty_shape_the_field()
+        public void CustomOpenCheckAndPenaltyShapeTheField()
         {
             var map = new Map(4, 1, 4);
             var closed = new PathField(map[0, 0, 0], 3, cell => cell != map[1, 0, 0]);

@@ -8,7 +8,7 @@ namespace Tests
     public class PhysicsHelperTests
     {
         [Fact]
-        public void SendRay_stops_at_the_first_solid_cell_along_the_segment()
+        public void SendRayStopsAtTheFirstSolidCellAlongTheSegment()
         {
             Vector3 start = new Vector3(0.5f, 0.5f, 0.5f), end = new Vector3(3.5f, 1.5f, 0.5f);
             var seen = new List<Vector3>();
@@ -23,7 +23,7 @@ namespace Tests
         [InlineData(-0.5f, 0.5f, 0.5f, -2.5f, 0.5f, -1.5f, "-1,0,0 -2,0,0 -2,0,-1 -3,0,-1 -3,0,-2")]
         [InlineData(0.5f, 2.5f, 0.5f, 0.5f, 0.2f, 0.5f, "0,2,0 0,1,0 0,0,0")]
         [InlineData(0.5f, 0.5f, 0.5f, 0.5f, 0.5f, 0.5f, "0,0,0")]
-        public void SendRay_visits_every_cell_up_to_the_end_cell_on_a_miss(float sx, float sy, float sz, float ex, float ey, float ez, string cells)
+        public void SendRayVisitsEveryCellUpToTheEndCellOnAMiss(float sx, float sy, float sz, float ex, float ey, float ez, string cells)
         {
             Vector3 start = new Vector3(sx, sy, sz), end = new Vector3(ex, ey, ez);
             var seen = new List<string>();
@@ -34,7 +34,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SendRay_gives_up_after_1000_cells()
+        public void SendRayGivesUpAfter1000Cells()
         {
             Vector3 start = new Vector3(0.5f, 0.5f, 0.5f), end = new Vector3(2000.5f, 0.5f, 0.5f);
             int count = 0;
@@ -44,7 +44,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WalkRay_stops_on_a_nonzero_answer_and_reports_the_side_entered()
+        public void WalkRayStopsOnANonzeroAnswerAndReportsTheSideEntered()
         {
             Vector3 start = new Vector3(0.5f, 0.5f, 0.5f), end = new Vector3(3.5f, 0.5f, 0.5f);
             int last = 0;
