@@ -57,10 +57,7 @@ namespace VoxelEngine.Models
 				kept.Clip(voxelData.bounds);
 				voxelData.Clear();
 				voxelData.destructableBounds = remaining.destructableBounds.Clone();
-				kept.ForEach(delegate(int x, int y, int z)
-				{
-					voxelData.SetData(x, y, z, remaining.GetData(x, y, z));
-				});
+				remaining.CopyTo(voxelData, kept, kept);
 				clusters.Generate(voxelData);
 				clusters.RemoveAndQueueFractureFragments(tile, voxelData);
 				clusters.Fracture(tile, voxelData);
