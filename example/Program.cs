@@ -49,15 +49,14 @@ static class Program
 
         controller.Start();
         var map = controller.Map;
-        int vertices = 0;
         const int frames = 3;
         for (int frame = 0; frame < frames; frame++)
         {
             Time.deltaTime = 1f / 60;
             Time.timeSinceLevelLoad += Time.deltaTime;
             controller.Update();
-            vertices = map.Chunks.Enumerate.Sum(c => c.Mesh.vertexCount);
         }
+        int vertices = map.Chunks.Enumerate.Sum(c => c.Mesh.vertexCount);
 
         Console.WriteLine((controller.outdoor ? "RandomOutdoorMap" : "RandomZombieMap") + ": " + map.Dx + " x " + map.Dy + " x " + map.Dz + " cells");
         var tiles = map.Enumerate.SelectMany(c => Enumerable.Range(0, c.TileCount).Select(i => c[i])).ToList();
