@@ -56,9 +56,12 @@ namespace Tests
             tree.Add(cube);
             Assert.Equal(2, tree.Nodes.Count());
 
-            // The group hands each child's item its own (the group's) node.
+            // The group hands each child's item its own node; a group inside a group ends.
+            var inner = new ModelTreeNode(new GroupNode());
+            inner.Add(new ModelTreeNode(recorder));
+            tree.Add(inner);
             tree.item.Process(tree, null);
-            Assert.Equal(new[] { (ModelTreeNode)tree }, recorder.seen);
+            Assert.Equal(new[] { tree.Nodes.First(), inner.Nodes.Single() }, recorder.seen);
 
             Assert.Equal("Cube", cube.item.Name);
             var size = Assert.Single(cube.item.GetProperties());

@@ -162,6 +162,11 @@ namespace Tests
             Assert.Equal(36, mesh.triangles.Length);
             Assert.Equal(23, mesh.triangles.Max());
             Assert.Equal(24, mesh.colors32.Length);
+
+            // A slice of quads counts its indices from its own first vertex.
+            one.Apply(mesh, 2, 3);
+            Assert.Equal(12, mesh.vertexCount);
+            Assert.Equal(new[] { 0, 11 }, new[] { mesh.triangles.Min(), mesh.triangles.Max() });
         }
     }
 }

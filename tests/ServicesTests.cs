@@ -68,6 +68,12 @@ namespace Tests
                 var thrown = Assert.Throws<InvalidOperationException>(() => worker.FinishWork());
                 Assert.Equal("boom", thrown.Message);
                 Assert.Equal(new[] { "start", "work", "done", "start" }, worker.log);
+
+                // Stopped while idle: the thread ends without running DoWork again.
+                worker.fail = null;
+                worker.Stop();
+                System.Threading.Thread.Sleep(300);
+                Assert.Equal(4, worker.log.Count);
             }
             finally
             {

@@ -42,9 +42,9 @@ namespace VoxelEngine
 			normals = new Vector3[quadCount*4];
 
 			Array.Copy(this.vertices, quadIndex*4, vertices, 0, quadCount*4);
-			// Triangle indices are copied unchanged, so they stay relative to the full vertex
-			// array rather than this slice.
-			Array.Copy(this.triangles, quadIndex*6, triangles, 0, quadCount*6);
+			// Triangle indices count from the slice's first vertex.
+			for (int i = 0; i < quadCount*6; i++)
+				triangles[i] = this.triangles[quadIndex*6 + i] - quadIndex*4;
 			Array.Copy(this.colors32, quadIndex*4, colors32, 0, quadCount*4);
 			Array.Copy(this.normals, quadIndex*4, normals, 0, quadCount*4);
 

@@ -16,9 +16,8 @@ namespace VoxelEditor.Nodes
         {
             foreach (var childNode in node.Nodes)
             {
-                // Each child's item is handed the group's node rather than its own, and all of
-                // them share the same voxel data.
-                childNode.item.Process(node, data);
+                // Each child's item is handed its own node; all of them share the same voxel data.
+                childNode.item.Process(childNode, data);
             }
         }
 

@@ -59,10 +59,9 @@ namespace VoxelEngine.Threading
         {
             while (keepAlive)
             {
-                // If Stop is seen while waiting, the break still lets DoWork run once more before
-                // the outer loop exits.
+                // If Stop is seen while waiting, the thread ends without running DoWork.
                 while (!startEvent.WaitOne(100))
-                    if (!keepAlive) break;
+                    if (!keepAlive) return;
 
                 try
                 {
