@@ -91,7 +91,7 @@ namespace Tests
             Assert.Equal(restY, rest.position.y);
             Assert.True(restY > Top && restY < Top + 0.2f);
             Assert.Equal(TEParticleFlag.None, splatter.flags & TEParticleFlag.Alive);
-            Assert.Equal(Top, splatter.position.y, 2);
+            Assert.Equal(1f, splatter.position.y, 4);
             Assert.Equal(0, system.LiveSplatter);
             Assert.IsType<ModifiedVoxelData>(map[0, 0, 1][0].resource.voxelData);
             Assert.Same(map[1, 0, 1][0].sharedResource, map[1, 0, 1][0].resource);
@@ -102,21 +102,55 @@ namespace Tests
         }
 
         [Fact]
+        public void ParticlesFallingOntoATileStopAtItsSurface()
+        {
+            // 12-voxel slabs, surface at y 1: a step that ends in the top voxel is a hit.
+            var slab = TestWorld.Manager(TestWorld.Block("slab", 12, 12, 12, new Color32(10, 20, 30, 255))).GetResource("slab");
+            var map = TestWorld.Floor(2, 2, 2, slab);
+            var te = StartTE(map, TEParticleSystemRenderMethod.Cube, 4);
+            var land = Emit(te, 1.3f, 1.7f, Vector3.zero);
+            var destroy = Emit(te, 0.3f, 1.7f, Vector3.zero, TEParticleFlag.DestroyOnCollision);
+            Time.timeSinceLevelLoad = 0;
+            var ve = new VEParticleSystem();
+            ve.Initialize(map, 4);
+            ve.Add((ref Particle p) => { p.lifetime = 5; p.size = 0.1f; p.position = new Vector3(1.3f, 1.7f, Z); });
+            for (int i = 0; i < 40; i++)
+            {
+                Time.timeSinceLevelLoad += Dt;
+                te.Update();
+                ve.StartUpdate();
+                ve.FinishUpdate();
+            }
+            Assert.Equal(TEParticleFlag.Alive | TEParticleFlag.Static, land.flags);
+            Assert.InRange(land.position.y, 1f, 1f + 1 / 12f);
+            Assert.Equal(TEParticleFlag.None, destroy.flags & TEParticleFlag.Alive);
+            Assert.InRange(destroy.position.y, 1f, 1.7f);
+            Assert.InRange(WorkerMeshes(ve).SelectMany(m => m.vertices).First().y, 1f - 1 / 12f, 1f + 1 / 12f);
+            te.running = false;
+            ve.Disable();
+        }
+
+        [Fact]
         public void TEFlagsDragAndEverySlotMovedOncePerFrame()
         {
             var map = World();
-            var system = StartTE(map, TEParticleSystemRenderMethod.Cube, 8);
+            var system = StartTE(map, TEParticleSystemRenderMethod.Cube, 9);
             // In the empty upper layer, flying sideways without gravity: each slot moves by v * dt once.
             var flying = Enumerable.Range(0, 5).Select(i => Emit(system, 0.5f, 3f, new Vector3(2, 0, 0), TEParticleFlag.NoGravity)).ToArray();
             var dragged = Emit(system, 0.5f, 3f, new Vector3(2, 0, 0), TEParticleFlag.NoGravity, 0.5f);
             var destroy = Emit(system, X1, 1.2f, Vector3.zero, TEParticleFlag.DestroyOnCollision);
             var through = Emit(system, X1 + 1, 1.2f, Vector3.zero, TEParticleFlag.NoCollisions);
+            // A living well pulls the particles within its size toward it; the flying ones are beyond it.
+            var pulled = Emit(system, 2.5f, 3.5f, Vector3.zero, TEParticleFlag.NoGravity);
+            system.Add(new TEGravityWell { position = new Vector3(2.5f, 4f, Z), gravity = 10, lifetime = 1, size = 1 });
 
             Frames(system, 1);
             Assert.All(flying, p => Assert.Equal(0.5f + 2 * Dt, p.position.x, 4));
             Assert.All(flying, p => Assert.Equal(3f, p.position.y));
             // Quadratic drag: speed loses speed^2 * drag * dt.
             Assert.Equal(2 - 4 * 0.5f * Dt, dragged.velocity.x, 4);
+            Assert.Equal(10 * Dt, pulled.velocity.y, 4);
+            Assert.Equal(3.5f + 10 * Dt * Dt, pulled.position.y, 4);
 
             Frames(system, 12);
             Assert.Equal(TEParticleFlag.None, destroy.flags & TEParticleFlag.Alive);
@@ -164,6 +198,7 @@ namespace Tests
             system.Initialize(map, 8);
             system.Add((ref Particle p) => { p.lifetime = 5; p.size = 0.1f; p.position = new Vector3(X1, 1.1f, Z); });
             system.Add((ref Particle p) => { p.lifetime = 5; p.size = 0.1f; p.position = new Vector3(X0, 2f, Z); p.flags |= ParticleFlags.IsSplatter; });
+            system.Add((ref Particle p) => { p.lifetime = 5; p.size = 0.1f; p.position = new Vector3(X1 + 1, 3f, Z); p.flags |= ParticleFlags.NoGravity; });
             float[] ys = new float[12];
             for (int i = 0; i < ys.Length; i++)
             {
@@ -179,7 +214,8 @@ namespace Tests
             // Come to rest on the tile and stay there.
             Assert.True(ys[11] > Top && ys[11] < Top + 0.2f);
             Assert.Equal(ys[6], ys[11]);
-            Assert.Equal(4, WorkerMeshes(system).Sum(m => m.vertexCount));
+            Assert.Equal(8, WorkerMeshes(system).Sum(m => m.vertexCount));
+            Assert.Contains(new Vector3(X1 + 1, 3f, Z), WorkerMeshes(system).SelectMany(m => m.vertices));
             Assert.Equal(0, system.LiveSplatter);
             Assert.IsType<ModifiedVoxelData>(map[0, 0, 1][0].resource.voxelData);
 

@@ -359,6 +359,14 @@ namespace TileEngine.Particles
 					if((p.flags & TEParticleFlag.NoGravity) == 0)
 						normal.y -= 9.8f * deltaTimeCached;
 
+					// Each living well pulls the particles within its size toward it.
+					for(int w = 0; w < wells.Count; w++)
+					{
+						Vector3 pull = wells[w].position - p.position;
+						if(pull.magnitude <= wells[w].size)
+							normal += pull.normalized * (wells[w].gravity * deltaTimeCached);
+					}
+
 					if((p.flags & TEParticleFlag.Splatter) != 0)
 					{
 						splatterCount++;
@@ -374,6 +382,8 @@ namespace TileEngine.Particles
 					Vector3 hitNormal;
 					if((p.flags & TEParticleFlag.NoCollisions) == 0 && map.IntersectRay(ref modRay, vmag, out hitDistance, out hitNormal, false, (p.flags & TEParticleFlag.CollidesWithProps) == 0, collideMapCeiling))
 					{
+						// The particle splats, dies, bounces or rests from the hit point.
+						p.position = modRay.origin + modRay.direction * hitDistance;
 						if((p.flags & TEParticleFlag.Splatter) != 0)
 						{
 							p.position.x = modRay.origin.x + modRay.direction.x * hitDistance;
@@ -416,6 +426,7 @@ namespace TileEngine.Particles
 						else if((p.flags & TEParticleFlag.DestroyOnCollision) != 0)
 						{
 							p.flags &= ~TEParticleFlag.Alive;
+							normal = Vector3.zero;
 						}
 						else
 						{					

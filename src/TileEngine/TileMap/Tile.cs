@@ -260,7 +260,7 @@ namespace TileEngine.TileMap
 
         /// <summary>
         ///     Performs an intersection test between a ray and the model. If the result is true, hitPos holds the normal
-        ///     of the face hit and length the distance to the hit voxel.
+        ///     of the face hit and length the distance to the hit voxel's surface.
         /// </summary>
         internal bool Intersect(ref Ray ray, float distance, out float length, out Vector3 hitPos)
         {
@@ -323,12 +323,10 @@ namespace TileEngine.TileMap
                 z < voxelData.Dz &&
                  voxelData.GetData(x, y, z) != 0)
             {
+                // The distance along the ray to the voxel's surface, 0 when the ray starts inside it.
                 VoxelToWorld(x, y, z, ref hitPos);
-                // take camera (ray origin) distance from hitPos
-                hitPos.x = hitPos.x - ray.origin.x;
-                hitPos.y = hitPos.y - ray.origin.y;
-                hitPos.z = hitPos.z - ray.origin.z;
-                dist = hitPos.magnitude;
+                hitPos.y -= 0.25f * inverseVoxelsPerUnit;
+                new Bounds(hitPos, Vector3.one * inverseVoxelsPerUnit).IntersectRay(ray, out dist);
                
                 return 1;
             }

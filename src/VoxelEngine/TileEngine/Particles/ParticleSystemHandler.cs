@@ -129,7 +129,8 @@ namespace VoxelEngine.TileEngine.Particles
 				dragForce_z *= -1.0f;
 
 			// Gravity is folded into the y force, so ay already includes it.
-			dragForce_y -= particle.mass * 9.8f;
+			if ((particle.flags & ParticleFlags.NoGravity) == 0)
+				dragForce_y -= particle.mass * 9.8f;
 			// calculate new displacement
 			displacement.x2 = displacement.x1 + particle.vx * lastDeltaTime + particle.ax * dK;
 			displacement.y2 = displacement.y1 + particle.vy * lastDeltaTime + particle.ay * dK;
@@ -158,6 +159,10 @@ namespace VoxelEngine.TileEngine.Particles
 				}
 				else
 				{
+					// The particle dies, bounces or rests from the hit point.
+					displacement.x2 = ray.origin.x + ray.direction.x * solution_distance;
+					displacement.y2 = ray.origin.y + ray.direction.y * solution_distance;
+					displacement.z2 = ray.origin.z + ray.direction.z * solution_distance;
 					if ((particle.flags & ParticleFlags.DestroyOnCollision) != 0)
 						particle.flags = ParticleFlags.None;
 					else
