@@ -11,4 +11,9 @@ public struct IntVector3
         this.y = y;
         this.z = z;
     }
+
+    public override string ToString()
+    {
+        return "(" + x + ", " + y + ", " + z + ")";
+    }
 }

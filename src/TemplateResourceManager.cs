@@ -135,8 +135,8 @@ public class TemplateResourceManager : MonoBehaviour
     {
         return (int x, int y, int z, int dx, int dz, float xoffset, float yoffset, float zoffset, VoxelResource resource) =>
         {
-            // Mirrors z within 0..dz-1, so with dz 4, 0 becomes 3. The footprint stays dx by dz.
-            return function(x, y, dz - z - 1, dx, dz, xoffset, yoffset, zoffset, resource);
+            // Turns like VoxelFunctions.Rotate90: a dx by dz footprint covers dz by dx cells.
+            return function(z, y, dx - x - 1, dz, dx, zoffset, yoffset, -xoffset, resource);
         };
     }
 
@@ -145,7 +145,7 @@ public class TemplateResourceManager : MonoBehaviour
         return (int x, int y, int z, int dx, int dz, float xoffset, float yoffset, float zoffset, VoxelResource resource) =>
         {
             // Mirrors both x and z; with dx 3, x 0 becomes 2.
-            return function(dx - x - 1, y, dz - z - 1, dx, dz, xoffset, yoffset, zoffset, resource);
+            return function(dx - x - 1, y, dz - z - 1, dx, dz, -xoffset, yoffset, -zoffset, resource);
         };
     }
 
@@ -153,7 +153,7 @@ public class TemplateResourceManager : MonoBehaviour
     {
         return (int x, int y, int z, int dx, int dz, float xoffset, float yoffset, float zoffset, VoxelResource resource) =>
         {
-            return function(dx - x - 1, y, z, dx, dz, xoffset, yoffset, zoffset, resource);
+            return function(dz - z - 1, y, x, dz, dx, -zoffset, yoffset, xoffset, resource);
         };
     }
 }

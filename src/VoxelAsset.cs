@@ -273,7 +273,7 @@ public class VoxelAsset : ScriptableObject
                             {
                                 var color = HelperFunctions.IntToColor(col);
                                 color = Color32.Lerp(Color.black, color, zmul);
-                                data[index] = HelperFunctions.ColorToInt(ref color);
+                                data[index] = HelperFunctions.ColorToInt(ref color) | (col & 0x0F000000);
                             }
                             // Each solid voxel darkens the ones behind it by 20%. The first stays
                             // unchanged and the third is at 64%.
@@ -294,8 +294,7 @@ public class VoxelAsset : ScriptableObject
                         if (col != 0) {
                             if (ymul < 1.0f) {
                                 var color = HelperFunctions.IntToColor(col);
-                                // Keeps flag bits 24 to 27 while the colour is relerped; the z
-                                // branch does not keep them.
+                                // Keeps flag bits 24 to 27 while the colour is relerped.
                                 int flags = col & 0x0F000000;
                                 color = Color32.Lerp(Color.black, color, ymul);
                                 data[index] = HelperFunctions.ColorToInt(ref color) | flags;

@@ -49,6 +49,8 @@ namespace Tests
             Assert.Null(map[0, 4, 0]);
             Assert.Null(map[0, 0, 2]);
             Assert.Null(map[new Vector3(0.5f, 8f, 0.5f)]);
+            Assert.Equal("(1, 2, 0)", map[1, 2, 0].ToString());
+            Assert.Null(map[new Vector3(-0.5f, 0.5f, 1.5f)]);
             for (int layer = 0; layer < 3; layer++)
             {
                 float y = map[0, layer, 0].worldposition.y;

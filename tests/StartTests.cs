@@ -45,6 +45,8 @@ namespace Tests
                 for (int x = 0; x < size; x++)
                     for (int z = 0; z < size; z++)
                         Assert.NotEqual(0, map[x, 0, z].TileCount);
+                // The outdoor river's last segment reaches the far edge.
+                Assert.Equal(outdoor, map[size - 1, 0, size / 2][0].resource.name == "water");
                 // Both generators stamp the core template at UfoCoreLocation less 4 cells on x and z, first.
                 var o = map.UfoCoreLocation.mapposition;
                 for (int x = 0; x < 7; x++)
@@ -100,16 +102,17 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(0, 0, 0, 1, 0, TileFacing.East, TileFacing.North)]
-        [InlineData(1, 0, 1, 1, 1, TileFacing.South, TileFacing.East)]
-        [InlineData(2, 2, 1, 1, 1, TileFacing.West, TileFacing.South)]
-        [InlineData(3, 2, 0, 1, 0, TileFacing.North, TileFacing.West)]
-        public void CopyToMapStampsTheTemplateTurnedWithItsFacings(int rotate, int ax, int az, int bx, int bz, TileFacing aFacing, TileFacing bFacing)
+        [InlineData(0, 0, 0, 1, 0, TileFacing.East, TileFacing.North, 0.2f, 0.1f)]
+        [InlineData(1, 0, 2, 0, 1, TileFacing.South, TileFacing.East, 0.1f, -0.2f)]
+        [InlineData(2, 2, 1, 1, 1, TileFacing.West, TileFacing.South, -0.2f, -0.1f)]
+        [InlineData(3, 1, 0, 1, 1, TileFacing.North, TileFacing.West, -0.1f, 0.2f)]
+        public void CopyToMapStampsTheTemplateTurnedWithItsFacings(int rotate, int ax, int az, int bx, int bz, TileFacing aFacing, TileFacing bFacing, float ox, float oz)
         {
             // A 3x1x2 template: "a" facing east at cell (0,0,0), "b" taking its resource's facing at (1,0,0).
+            // Odd turns cover 2x3 cells; the in-cell offset from the centre turns with them.
             var voxels = TestWorld.Manager(TestWorld.Block("a", 8, 4, 4, new Color32(200, 0, 0, 255)), TestWorld.Block("b", 8, 4, 4, new Color32(0, 0, 200, 255)));
             var asset = Template(3, 1, 2, (x, y, z) => z == 0 && x == 0 ? Tile("a", TileFacing.East, 7) : z == 0 && x == 1 ? Tile("b") : null);
-            asset.cells[0].tiles[0].offset = new Vector3(0.3f, 0.5f, 0.5f);
+            asset.cells[0].tiles[0].offset = new Vector3(0.3f, 0.5f, 0.4f);
             var templates = Templates(voxels, new TemplateResource { name = "hall", asset = asset });
             var map = new TileEngine.TileMap.Map(6, 1, 5);
 
@@ -119,7 +122,8 @@ namespace Tests
             var a = map[2 + ax, 0, 1 + az][0];
             Assert.Same(voxels.GetResource("a", aFacing), a.resource);
             Assert.Equal(7, a.groupId);
-            Assert.Equal(0.2f, a.tileOffset.x, 4);
+            Assert.Equal(ox, a.tileOffset.x, 4);
+            Assert.Equal(oz, a.tileOffset.z, 4);
             // "b" gets a variant turned like the resource asked for with that facing.
             Assert.Equal((int)bFacing % 4, (map[2 + bx, 0, 1 + bz][0].resource.rotation + 4) % 4);
         }

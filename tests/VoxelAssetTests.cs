@@ -106,8 +106,9 @@ namespace Tests
             VoxelData z = asset.ToVoxelData(0, TileMirror.None, true);
             Assert.Equal(new[] { 100, 80, 64 }, new[] { Red(z, 1, 1, 0), Red(z, 1, 1, 1), Red(z, 1, 1, 2) });
             Assert.Equal(100, Red(z, 0, 1, 2));  // edges are left alone
+            Assert.Equal(flag, z.GetData(1, 1, 1) & flag);
 
-            // From the top down at 95% a voxel, keeping flag bits.
+            // From the top down at 95% a voxel, keeping flag bits too.
             shade.centerOffset = new Vector3(0, -1, 0);
             VoxelData y = asset.ToVoxelData(0, TileMirror.None, true);
             Assert.Equal(new[] { 100, 95, 90 }, new[] { Red(y, 1, 3, 1), Red(y, 1, 2, 1), Red(y, 1, 1, 1) });

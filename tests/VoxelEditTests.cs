@@ -94,9 +94,9 @@ namespace Tests
             }
             else
             {
-                // Reaches cell 1 by its bounds, but ends before tile 1.
+                // Ends, radius included, before tile 1.
                 from = new Vector3(-1, 0.5f, 0.5f); dir = Vector3.right;
-                shape = new BeamShape(new Ray(from, dir), 1.85f, 0.2f);
+                shape = new BeamShape(new Ray(from, dir), 1.75f, 0.2f);
             }
             float before = Cast(map, from, dir);
 
@@ -120,6 +120,34 @@ namespace Tests
                 Assert.InRange(after, before + 0.9f, before + 1.1f);
             }
             Assert.NotEqual(20, hit.GetMesh().vertexCount);
+        }
+
+        [Fact]
+        public void BeamRemovesVoxelsWithinItsRadiusOfTheLine()
+        {
+            Map map = Row(1, out var res);
+            // The top voxels lie 0.18 below the line: within the radius, past half of it.
+            map.AddModification(new BeamShape(new Ray(new Vector3(-1, 1.15f, 0.5f), Vector3.right), 3, 0.2f));
+
+            var data = Assert.IsType<ModifiedVoxelData>(map[0, 0, 0][0].resource.voxelData);
+            Assert.Equal(0, data.GetData(4, 7, 4));
+            Assert.NotEqual(0, data.GetData(4, 6, 4));
+        }
+
+        [Fact]
+        public void AddPutsVoxelsIntoTheRebuiltMesh()
+        {
+            var data = new ArrayVoxelData(8, 8, 8);
+            data.bounds.ForEach((x, y, z) => data.SetData(x, y, z, y < 4 ? HelperFunctions.ToInt(Grey) : 0));
+            Map map = Row(1, out var res, TestWorld.Asset("wall", data));
+            Tile tile = map[0, 0, 0][0];
+            float top = tile.GetMesh().vertices.Max(v => v.y);
+
+            // One layer of voxels on top.
+            map.AddModification(new CubeShape(new Bounds(new Vector3(0.5f, 0.55f, 0.5f), new Vector3(1, 0.1f, 1))) { type = VoxelModificationType.Add, color = HelperFunctions.ToInt(Grey) });
+            Remeshed(tile);
+
+            Assert.Equal(top + 0.125f, tile.GetMesh().vertices.Max(v => v.y), 3);
         }
 
         [Fact]
@@ -147,6 +175,21 @@ namespace Tests
             map.AddModification(new SphereShape(at, 0.3f));
             Remeshed(splat);
             Assert.DoesNotContain(splat.GetMesh().colors32, c => c.r > 200);
+        }
+
+        [Fact]
+        public void PaintOverACraterLeavesItEmpty()
+        {
+            Map map = Row(1, out var res);
+            Tile tile = map[0, 0, 0][0];
+
+            // The removal waits for the paint's remesh, so the mesh is built once from both.
+            tile.AddModification(new SphereShape(new Vector3(0.5f, 1f, 0.5f), 0.4f), false);
+            map.AddModification(new BurnedSphereShape(new Vector3(0.5f, 1f, 0.5f), 0.5f, 1f));
+            Remeshed(tile);
+
+            // The crater's floor is still in the mesh.
+            Assert.Contains(tile.GetMesh().vertices, v => v.y < 0.7f && Mathf.Abs(v.x - 0.5f) < 0.2f && Mathf.Abs(v.z - 0.5f) < 0.2f);
         }
 
         [Fact]

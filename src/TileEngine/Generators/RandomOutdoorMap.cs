@@ -70,9 +70,9 @@ namespace TileEngine.Generators
 
             var river = templateResources.GetResource("river_g");
             z = map.Dz / 2;
-            // Stamps a segment every river.dz cells. With dz 10 the last one starts at 80, because
-            // 90 is not below 90.
-            for (var d = 0; d < map.Dx - river.dz; d += river.dz)
+            // Stamps a segment every river.dz cells. With dz 10 the last one starts at 90 and
+            // reaches the far edge.
+            for (var d = 0; d <= map.Dx - river.dz; d += river.dz)
             {
                 templateResources.CopyToMap(map, river, 1, new Vector3(d, 0, z));
             }

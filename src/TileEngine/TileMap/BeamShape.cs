@@ -20,7 +20,7 @@ namespace TileEngine.TileMap
 			this.radius = radius;
 			// Padding added to cell bounds so cells within radius of the ray line count as
 			// touched.
-			this.bounds2 = new Vector3(radius, radius, radius);
+			this.bounds2 = new Vector3(radius, radius, radius) * 2;
 			
 			Vector3 start = ray.origin;
 			Vector3 end = ray.origin + ray.direction * distance;

@@ -161,7 +161,7 @@ namespace TileEngine.TileMap
 		{ 
 			get
 			{
-				return this[(int)point.x, GetLayer(point.y), (int)point.z];
+				return this[(int)Mathf.Floor(point.x), GetLayer(point.y), (int)Mathf.Floor(point.z)];
 			}
 		}
 

@@ -85,7 +85,7 @@ namespace TileEngine.TileMap
 			{
 				hash = GetHashCode(x, y, z);
 				pt = tile.VoxelToWorld(x, y, z);
-				if (modification.HitTest(ref pt))
+				if (modification.HitTest(ref pt) && data.GetData(x, y, z) != 0)
 					storage[hash] = modification.GetColor(ref pt, data.GetData(x, y, z));
 			});
 		}

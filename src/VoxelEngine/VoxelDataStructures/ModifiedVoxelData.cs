@@ -37,9 +37,10 @@ namespace VoxelEngine.VoxelDataStructures
             if (modification.type == VoxelModificationType.Add)
             {
                 // A duplicate Add is dropped after it is already queued on the surface painter.
-                // Add entries are otherwise not stored in a list.
                 if (!insertionsSet.Add(modification))
                     return;
+                insertions.Add(modification);
+                needsRebuild = true;
             }
 
             switch (modification.type)
