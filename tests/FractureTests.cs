@@ -3,16 +3,17 @@ using System.Linq;
 using TileEngine.TileMap;
 using UnityEngine;
 using VoxelEngine.Models;
+using VoxelEngine.VoxelDataStructures;
 using Xunit;
 
 namespace Tests
 {
     public class FractureTests
     {
-        /// <summary>A solid 24x48x24 tile at (0, layer, 0) whose one fracture part, the whole block, names the fracturer.</summary>
-        static Tile RockTile(string fracturer, int layer, out Map map)
+        /// <summary>A tile of the asset (a solid 24x48x24 block by default) at (0, layer, 0) whose one fracture part, the whole block, names the fracturer.</summary>
+        static Tile RockTile(string fracturer, int layer, out Map map, VoxelAsset asset = null)
         {
-            var asset = TestWorld.Block("rock", 24, 48, 24, new Color32(90, 90, 90, 255));
+            asset = asset ?? TestWorld.Block("rock", 24, 48, 24, new Color32(90, 90, 90, 255));
             if (fracturer != null)
                 asset.fractureParts = new[] { new VoxelAssetFracture { fracturer = fracturer, bounds = new IntRect(0, 0, 0, 23, 47, 23) } };
             map = new Map(1, layer + 1, 1);
@@ -102,6 +103,32 @@ namespace Tests
                 Assert.True(top.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
                 Assert.Equal(24 * 12 * 24, Solid(tile, (x, y, z) => true));
                 Assert.NotEqual(0, tile.resource.voxelData.GetData(12, 11, 12));
+            }
+            finally
+            {
+                ResourceUpdater.Stop();
+            }
+        }
+
+        [Fact]
+        public void PiecesJoinedFaceToFaceToTheGroundStay()
+        {
+            try
+            {
+                // A wall at x 0; a bar at z 2 fixes board b (x 4) to it, and a cover at y 2 joins
+                // board a (x 2) to b. Board a's group is found before b's, b's joins the wall first.
+                var data = new ArrayVoxelData(24, 48, 24);
+                data.bounds.ForEach((x, y, z) => { if (x == 0 && z < 3) data.SetData(x, y, z, 1); });
+                foreach (var v in new[] { 2, 1, 0, 4, 1, 0, 4, 1, 1, 1, 1, 2, 2, 1, 2, 3, 1, 2, 4, 1, 2, 2, 2, 0, 3, 2, 0, 4, 2, 0 }.Chunk(3))
+                    data.SetData(v[0], v[1], v[2], 1);
+                Map map;
+                Tile tile = RockTile("Stoned", 0, out map, TestWorld.Asset("rock", data));
+
+                // Chips voxels 28 to 33 off the wall's face at z 0.
+                new FracturedModelManager(map, null).Fracturize(new CubeShape(new Bounds(new Vector3(0.04f, 1.3f, 0.02f), new Vector3(0.06f, 0.25f, 0.04f))));
+
+                Assert.Equal(3 * 48 - 6, Solid(tile, (x, y, z) => x == 0));
+                Assert.Equal(10, Solid(tile, (x, y, z) => x > 0));
             }
             finally
             {

@@ -244,8 +244,7 @@ namespace VoxelEngine.FractureGenerators
 		}
 
 		/// <summary>
-		/// Links only point down to a smaller id, and a link never replaces an existing smaller
-		/// one.
+		/// Joins the sets of index and set; links only point down, the larger root to the smaller.
 		/// </summary>
 		void MakeSet(int index, int set)
 		{
@@ -257,10 +256,13 @@ namespace VoxelEngine.FractureGenerators
 				return;
 			}
 
-			int currentSet = GetSet(index);
+			int currentSet = GetSetTransitive(index);
+			set = GetSetTransitive(set);
 
 			if (set < currentSet)
-				groups[index] = set;
+				groups[currentSet] = set;
+			else
+				groups[set] = currentSet;
 		}
 		#endregion
 
