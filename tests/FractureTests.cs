@@ -66,7 +66,7 @@ namespace Tests
                     Assert.True(go.activeSelf);
                     Assert.True(go.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
                     Assert.Equal(0.5f, go.GetComponent<Rigidbody>().drag);
-                    Assert.InRange(Voxels(go, 0.15f), 2, hitVoxels);
+                    Assert.InRange(Voxels(go, 0.15f), 2, changeShapeToFractures ? 24 * 48 * 24 : hitVoxels);
                     voxels += Voxels(go, 0.15f);
                 }
                 Assert.Equal(0, tile.resource.voxelData.GetData(12, 41, 12));
@@ -77,6 +77,8 @@ namespace Tests
                     Assert.Equal(0, Solid(tile, hit));
                     Assert.Equal(24 * 48 * 24 - hitVoxels, Solid(tile, (x, y, z) => true));
                 }
+                else // Whole cells break off, each weighing all its voxels; a few bits left off the ground fall apart.
+                    Assert.Equal(24 * 48 * 24 - Solid(tile, (x, y, z) => true), voxels, 200f);
             }
             finally
             {

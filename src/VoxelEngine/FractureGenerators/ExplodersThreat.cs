@@ -42,9 +42,12 @@ namespace VoxelEngine.FractureGenerators
 					{
 						IntRect cell = fractureGenerator.CellBounds[i].Clone();
 						cell.Clip(voxelData.bounds);
+						// The piece is the whole cell, so its bonds are counted over the whole cell.
+						int bondCount = 0;
+						cell.ForEach(delegate(int x, int y, int z) { if (fractureGenerator.GetCellId(x, y, z) == i && voxelData.GetData(x, y, z) != 0) ++bondCount; });
 
 						vmod = new FractureShape(fractureGenerator, tile, i, cell);
-						exploders.Add(new Exploder(fractureGenerator, voxelData, tile, vmod, cell, i, bondCounts[i]));
+						exploders.Add(new Exploder(fractureGenerator, voxelData, tile, vmod, cell, i, bondCount));
 					}
 					else
 					{
