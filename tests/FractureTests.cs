@@ -31,7 +31,7 @@ namespace Tests
         {
             float n = go.GetComponent<Rigidbody>().mass / massPerVolume;
             Assert.Equal(Math.Round(n), n, 2);
-            return n;
+            return (float)Math.Round(n);
         }
 
         [Theory]

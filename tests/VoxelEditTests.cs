@@ -157,7 +157,8 @@ namespace Tests
             Tile burned = map[0, 0, 0][0], splat = map[1, 0, 0][0], clean = map[2, 0, 0][0];
             Vector3 at = new Vector3(1.5f, 0.97f, 0.5f), up = Vector3.up;
 
-            map.AddModification(new BurnedSphereShape(new Vector3(0.5f, 1f, 0.5f), 0.5f, 1f));
+            // The burn stays clear of the splat's tile, so each tile is remeshed once.
+            map.AddModification(new BurnedSphereShape(new Vector3(0.5f, 1f, 0.5f), 0.45f, 1f));
             map.AddModification(new SplatterShape(ref at, 0.3f, ref up) { type = VoxelModificationType.Paint, color = HelperFunctions.ToInt(new Color32(255, 0, 0, 255)) });
             Remeshed(burned, splat);
             Mesh mesh = burned.cell.chunk.Mesh;
