@@ -386,9 +386,6 @@ namespace TileEngine.Particles
 						p.position = modRay.origin + modRay.direction * hitDistance;
 						if((p.flags & TEParticleFlag.Splatter) != 0)
 						{
-							p.position.x = modRay.origin.x + modRay.direction.x * hitDistance;
-							p.position.y = modRay.origin.y + modRay.direction.y * hitDistance;
-							p.position.z = modRay.origin.z + modRay.direction.z * hitDistance;
 							p.flags &= ~TEParticleFlag.Alive;
 
 							float radius = p.splatterSize;
