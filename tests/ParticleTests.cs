@@ -3,6 +3,7 @@ using System.Reflection;
 using TileEngine.Particles;
 using TileEngine.TileMap;
 using UnityEngine;
+using VoxelEngine.TileEngine.Generators;
 using VoxelEngine.VoxelDataStructures;
 using Xunit;
 
@@ -64,12 +65,31 @@ namespace Tests
             return workers.Select(w => (Mesh)w.GetType().GetField("mesh", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w)).ToArray();
         }
 
-        [Theory]
-        [InlineData(TEParticleSystemRenderMethod.Cube, 20)]
-        [InlineData(TEParticleSystemRenderMethod.Billboard, 4)]
-        [InlineData(TEParticleSystemRenderMethod.Dx11, 1)]
-        public void TEParticlesFallBounceRestAndSplatterPaintsTheMap(TEParticleSystemRenderMethod method, int verticesPerParticle)
+        // After the tile's remesh, the colour of its top voxel (x, 15, z) in the data the remesh flattens.
+        static int TopColour(Tile tile, int x, int z)
         {
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => tile.resource.meshData != null && tile.cell.chunk.dirty, 5000));
+            var copy = new ArrayVoxelData(16, 16, 16);
+            ((ModifiedVoxelData)tile.resource.voxelData).CopyTo(copy);
+            return copy.GetData(x, 15, z);
+        }
+
+        // A splat of (200, 0, 0) at (X0, Z) paints the voxel under it 70/30 over (10, 20, 30), or
+        // plain with LowQualitySplatter (set back off here); one 0.7 away keeps its colour.
+        static void AssertSplatPainted(Tile tile, bool lowQuality)
+        {
+            GenerationSettings.LowQualitySplatter = false;
+            Assert.Equal(HelperFunctions.ToInt(lowQuality ? new Color32(200, 0, 0, 255) : new Color32(143, 6, 9, 255)), TopColour(tile, 8, 8));
+            Assert.Equal(HelperFunctions.ToInt(new Color32(10, 20, 30, 255)), TopColour(tile, 0, 0));
+        }
+
+        [Theory]
+        [InlineData(TEParticleSystemRenderMethod.Cube, 20, false)]
+        [InlineData(TEParticleSystemRenderMethod.Billboard, 4, false)]
+        [InlineData(TEParticleSystemRenderMethod.Dx11, 1, true)]
+        public void TEParticlesFallBounceRestAndSplatterPaintsTheMap(TEParticleSystemRenderMethod method, int verticesPerParticle, bool lowQuality)
+        {
+            GenerationSettings.LowQualitySplatter = lowQuality;
             Resources.Add("Effects/TEParticleDx11/TEParticles", new Material());
             var map = World();
             var system = StartTE(map, method, 8);
@@ -93,7 +113,7 @@ namespace Tests
             Assert.Equal(TEParticleFlag.None, splatter.flags & TEParticleFlag.Alive);
             Assert.Equal(1f, splatter.position.y, 4);
             Assert.Equal(0, system.LiveSplatter);
-            Assert.IsType<ModifiedVoxelData>(map[0, 0, 1][0].resource.voxelData);
+            AssertSplatPainted(map[0, 0, 1][0], lowQuality);
             Assert.Same(map[1, 0, 1][0].sharedResource, map[1, 0, 1][0].resource);
             Assert.Equal(2 * verticesPerParticle, Meshes(system, "mesh").Sum(m => m.vertexCount));
 
@@ -189,15 +209,18 @@ namespace Tests
             system.running = false;
         }
 
-        [Fact]
-        public void VEParticlesMoveRestDrawAndSplatterPaints()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void VEParticlesMoveRestDrawAndSplatterPaints(bool lowQuality)
         {
+            GenerationSettings.LowQualitySplatter = lowQuality;
             var map = World();
             Time.timeSinceLevelLoad = 0;
             var system = new VEParticleSystem();
             system.Initialize(map, 8);
             system.Add((ref Particle p) => { p.lifetime = 5; p.size = 0.1f; p.position = new Vector3(X1, 1.1f, Z); });
-            system.Add((ref Particle p) => { p.lifetime = 5; p.size = 0.1f; p.position = new Vector3(X0, 2f, Z); p.flags |= ParticleFlags.IsSplatter; });
+            system.Add((ref Particle p) => { p.lifetime = 5; p.size = 0.1f; p.position = new Vector3(X0, 2f, Z); p.color = new Color32(200, 0, 0, 255); p.flags |= ParticleFlags.IsSplatter; });
             system.Add((ref Particle p) => { p.lifetime = 5; p.size = 0.1f; p.position = new Vector3(X1 + 1, 3f, Z); p.flags |= ParticleFlags.NoGravity; });
             float[] ys = new float[12];
             for (int i = 0; i < ys.Length; i++)
@@ -217,7 +240,7 @@ namespace Tests
             Assert.Equal(8, WorkerMeshes(system).Sum(m => m.vertexCount));
             Assert.Contains(new Vector3(X1 + 1, 3f, Z), WorkerMeshes(system).SelectMany(m => m.vertices));
             Assert.Equal(0, system.LiveSplatter);
-            Assert.IsType<ModifiedVoxelData>(map[0, 0, 1][0].resource.voxelData);
+            AssertSplatPainted(map[0, 0, 1][0], lowQuality);
 
             system.Disable();
             bool called = false;

@@ -396,20 +396,24 @@ namespace TileEngine.Particles
 								radius = p.size;
 							}
 							
+							// The flat splat is made a hair past the hit point, inside the voxel the
+							// ray entered, so it paints that voxel's face.
+							Vector3 inside = p.position + modRay.direction * 0.001f;
+
 							// Several workers add to the shared mods list, so this lock serialises
 							// the adds.
 							lock(lockmod) {
 
                                 if (GenerationSettings.LowQualitySplatter)
                                 {
-                                    SplatterShapeAndroid mod = new SplatterShapeAndroid(ref p.position, radius, ref hitNormal);
+                                    SplatterShapeAndroid mod = new SplatterShapeAndroid(ref inside, radius, ref hitNormal);
                                     mod.type = VoxelModificationType.Paint;
                                     mod.color = HelperFunctions.ColorToInt(ref p.color);
                                     mods.Add(mod);
                                 }
                                 else
                                 {
-                                    SplatterShape mod = new SplatterShape(ref p.position, radius, ref hitNormal);
+                                    SplatterShape mod = new SplatterShape(ref inside, radius, ref hitNormal);
                                     mod.type = VoxelModificationType.Paint;
                                     mod.color = HelperFunctions.ColorToInt(ref p.color);
                                     mods.Add(mod);

@@ -228,10 +228,14 @@ namespace VoxelEngine.TileEngine.Particles
 			if (size == 0)
 				size = particle.size;
 
+			// The flat splat is made a hair past the hit point, inside the voxel the ray entered,
+			// so it paints that voxel's face.
+			UnityEngine.Vector3 inside = ray.origin + ray.direction * (distance + 0.001f);
+
 			if (VoxelEngine.TileEngine.Generators.GenerationSettings.LowQualitySplatter)
-				splatters.Add( new SplatterShapeAndroid(ref particle.position, size, ref norm) { type = VoxelModificationType.Paint, color = HelperFunctions.ColorToInt(ref particle.color) });
+				splatters.Add( new SplatterShapeAndroid(ref inside, size, ref norm) { type = VoxelModificationType.Paint, color = HelperFunctions.ColorToInt(ref particle.color) });
 			else
-				splatters.Add( new SplatterShape(ref particle.position, size, ref norm) { type = VoxelModificationType.Paint, color = HelperFunctions.ColorToInt(ref particle.color) });
+				splatters.Add( new SplatterShape(ref inside, size, ref norm) { type = VoxelModificationType.Paint, color = HelperFunctions.ColorToInt(ref particle.color) });
 			
 		}
 	}
