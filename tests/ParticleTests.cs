@@ -65,22 +65,17 @@ namespace Tests
             return workers.Select(w => (Mesh)w.GetType().GetField("mesh", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w)).ToArray();
         }
 
-        // After the tile's remesh, the colour of its top voxel (x, 15, z) in the data the remesh flattens.
-        static int TopColour(Tile tile, int x, int z)
-        {
-            Assert.True(System.Threading.SpinWait.SpinUntil(() => tile.resource.meshData != null && tile.cell.chunk.dirty, 5000));
-            var copy = new ArrayVoxelData(16, 16, 16);
-            ((ModifiedVoxelData)tile.resource.voxelData).CopyTo(copy);
-            return copy.GetData(x, 15, z);
-        }
-
-        // A splat of (200, 0, 0) at (X0, Z) paints the voxel under it 70/30 over (10, 20, 30), or
-        // plain with LowQualitySplatter (set back off here); one 0.7 away keeps its colour.
+        // After the tile's remesh, a splat of (200, 0, 0) at (X0, Z) has painted the top voxel under it
+        // 70/30 over (10, 20, 30), or plain with LowQualitySplatter (set back off here); one 0.7 away
+        // keeps its colour. The tile's data is flattened as the remesh does.
         static void AssertSplatPainted(Tile tile, bool lowQuality)
         {
             GenerationSettings.LowQualitySplatter = false;
-            Assert.Equal(HelperFunctions.ToInt(lowQuality ? new Color32(200, 0, 0, 255) : new Color32(143, 6, 9, 255)), TopColour(tile, 8, 8));
-            Assert.Equal(HelperFunctions.ToInt(new Color32(10, 20, 30, 255)), TopColour(tile, 0, 0));
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => tile.resource.meshData != null && tile.cell.chunk.dirty, 5000));
+            var copy = new ArrayVoxelData(16, 16, 16);
+            ((ModifiedVoxelData)tile.resource.voxelData).CopyTo(copy);
+            Assert.Equal(HelperFunctions.ToInt(lowQuality ? new Color32(200, 0, 0, 255) : new Color32(143, 6, 9, 255)), copy.GetData(8, 15, 8));
+            Assert.Equal(HelperFunctions.ToInt(new Color32(10, 20, 30, 255)), copy.GetData(0, 15, 0));
         }
 
         [Theory]

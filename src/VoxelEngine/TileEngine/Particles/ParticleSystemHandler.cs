@@ -230,7 +230,7 @@ namespace VoxelEngine.TileEngine.Particles
 
 			// The flat splat is made a hair past the hit point, inside the voxel the ray entered,
 			// so it paints that voxel's face.
-			UnityEngine.Vector3 inside = ray.origin + ray.direction * (distance + 0.001f);
+			UnityEngine.Vector3 inside = particle.position + ray.direction * 0.001f;
 
 			if (VoxelEngine.TileEngine.Generators.GenerationSettings.LowQualitySplatter)
 				splatters.Add( new SplatterShapeAndroid(ref inside, size, ref norm) { type = VoxelModificationType.Paint, color = HelperFunctions.ColorToInt(ref particle.color) });
