@@ -103,7 +103,7 @@ public class VoxelAsset : ScriptableObject
         }
         // Clears voxels that belong to parts listed before this one. The loop stops at this part,
         // so order in parts decides who owns shared voxels.
-        for (int i = 0; i < parts.Length; i++)
+        for (int i = 0; parts != null && i < parts.Length; i++)
         {
             VoxelAssetPart other = parts[i];
             if (other == part)

@@ -36,7 +36,8 @@ public class VoxelResourceManager : MonoBehaviour
         if (AutoLoad)
         {
             var temp = UnityEngine.Resources.LoadAll<VoxelAsset>("Sprites/VoxelAssets");
-            foreach (var asset in temp)
+            // An asset already listed in the inspector keeps that entry.
+            foreach (var asset in temp.Where(a => !Resources.Any(r => r.name.ToLowerInvariant() == a.name.ToLowerInvariant())))
                 Resources.Add(new VoxelResource
                 {
                     asset = asset,
@@ -64,12 +65,12 @@ public class VoxelResourceManager : MonoBehaviour
         // The cache key for a variant: name, facing, optimize flag and mirror.
         string val = name + facing + (optimize ? 1 : 0) + mirror;
 
-        if (resourceFacing.HasValue && AutoLoad)
+        if (resourceFacing.HasValue && AutoLoad && resDict.TryGetValue(name, out temp))
         {
             // This overrides the stored facing of the shared base entry, which changes the
-            // rotation of variants built afterwards. It throws if the name is not loaded yet.
-            resDict[name].facing = resourceFacing.Value;
-            resDict[name].scale = resourceScale;
+            // rotation of variants built afterwards. A name not loaded yet takes it when loaded.
+            temp.facing = resourceFacing.Value;
+            temp.scale = resourceScale;
         }
         if (facing != TileFacing.North || mirror != TileMirror.None)
         {
@@ -90,7 +91,7 @@ public class VoxelResourceManager : MonoBehaviour
             temp = new VoxelResource
             {
                 asset = a,
-                facing = TileFacing.North,
+                facing = resourceFacing.HasValue && AutoLoad ? resourceFacing.Value : TileFacing.North,
                 name = name,
                 scale = resourceScale
             };

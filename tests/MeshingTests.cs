@@ -88,8 +88,8 @@ namespace Tests
             var mesh = Extract(buffer, Data(3, 2, 2, 0, 0, 0, R | 0x08000000, 1, 0, 0, R | 0x08000000));
             Assert.Contains(new Vector2(1, 2), mesh.uv);  // top: z across, x up
             Assert.Contains(new Vector2(2, 1), mesh.uv);  // +z side: x across, y up
-            // Alpha: 2 at bottomY plus the low bit for flag bits, side tops 1 + 250 * (1 / 20).
-            Assert.Equal(new byte[] { 3, 13 }, mesh.colors32.Select(c => c.a).Distinct().OrderBy(a => a).ToArray());
+            // Alpha: 2 at bottomY plus the low bit for flag bits, side tops (1 + 120 * (1 / 20)) * 2.
+            Assert.Equal(new byte[] { 3, 14 }, mesh.colors32.Select(c => c.a).Distinct().OrderBy(a => a).ToArray());
 
             buffer.flag = 0;
             mesh = Extract(buffer, Data(3, 2, 2, 0, 0, 0, R | 0x08000000, 1, 0, 0, R));
@@ -124,6 +124,7 @@ namespace Tests
             Assert.Equal(6 * 20, block.vertexCount);
             Assert.Equal(119, block.triangles.Max());
             Assert.DoesNotContain(Vector3.down, block.normals);
+            Assert.Equal(6 * 20, Extract(new BlockRenderBuffer(true), one).uv.Length);
 
             var board = new BillboardRenderBuffer();
             board.SetTransform(Vector3.right, Vector3.up);

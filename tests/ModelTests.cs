@@ -46,6 +46,12 @@ namespace Tests
             Assert.Equal(new Vector3(0, 0.875f, 0), m.collider.center);
             Assert.False(m.rigidBody.useGravity);
             Assert.Equal(80, m.rigidBody.mass);
+
+            // An asset without parts is built as one whole part.
+            var whole = TestWorld.Block("unit-d", 4, 4, 4, Red);
+            whole.parts = null;
+            m = ModelRenderer.CreateUnitModel(whole, new Material());
+            Assert.Equal(24, Assert.Single(m.parts).transform.GetComponent<MeshFilter>().sharedMesh.vertexCount);
         }
 
         [Fact]

@@ -116,6 +116,13 @@ namespace Tests
             Assert.Equal(3, list.Count);
             Assert.Equal(8, list.Last.Previous.Value);
 
+            // A removed node added back to the end keeps no stale link to its old next node.
+            var eight = list.Last.Previous;
+            list.Remove(eight);
+            list.Remove(list.Last);
+            list.AddLast(eight);
+            Assert.Equal(new[] { 7, 8 }, Forward(list));
+
             list.Clear();
             Assert.Empty(Forward(list));
             Assert.Equal(0, list.Count);

@@ -87,6 +87,17 @@ namespace Tests
             Assert.NotSame(crate, flipped);
             Assert.Same(flipped, manager.GetResource("start_crate", TileFacing.North, TileMirror.FlipX));
             Assert.True(flipped.mesh.vertexCount > 0);
+
+            // With AutoLoad, an asset also listed in the inspector keeps that entry, and a name loaded
+            // on demand takes the resource facing it is first asked with.
+            var stone = TestWorld.Block("Start_Stone", 8, 4, 8, new Color32(90, 90, 90, 255));
+            UnityEngine.Resources.Add("Sprites/VoxelAssets/start_stone", stone);
+            var auto = TestWorld.Manager(stone);
+            auto.AutoLoad = true;
+            Assert.Same(auto.Resources[0], auto.GetResource("start_stone"));
+            var turned = auto.GetResource("start_crate", TileFacing.East, TileMirror.None, true, TileFacing.East);
+            Assert.Equal(TileFacing.East, turned.facing);
+            Assert.Equal(new[] { 8, 4, 4 }, Size(turned.voxelData));
         }
 
         [Fact]

@@ -118,6 +118,7 @@ namespace TileEngine
                 asset = null;
                 meshData = null;
                 mesh.Clear(false);
+                UnityEngine.Object.Destroy(mesh);
                 mesh = null;
             }
         }

@@ -21,6 +21,15 @@ namespace UnityEngine
             copy.name = go.name + "(Clone)";
             return copy;
         }
+
+        /// <summary>A GameObject leaves the scene with its children; a Mesh loses its data.</summary>
+        public static void Destroy(Object obj)
+        {
+            var go = obj as GameObject;
+            if (go != null) go.Remove();
+            var mesh = obj as Mesh;
+            if (mesh != null) mesh.Clear(false);
+        }
     }
 
     public class GameObject : Object
@@ -44,6 +53,13 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 
         public void SetActive(bool value) { active = value; }
+
+        internal void Remove()
+        {
+            active = false;
+            transform.parent = null;
+            lock (all) all.Remove(this);
+        }
 
         public T AddComponent<T>() where T : Component, new()
         {

@@ -65,7 +65,9 @@ namespace TileEngine.Helpers
 			}
 
 			// Previous becomes null when the list was empty, making the node both first and last.
+			// A node added back after a Remove drops the Next link it kept.
 			node.Previous = Last;
+			node.Next = null;
 			Last = node;
 
 			if (First == null)

@@ -65,6 +65,9 @@ namespace TileEngine.TileMap
 		private void _Dispose()
 		{
 			Stop();
+			// The worker finishes the tile it holds before the fields it uses are cleared.
+			if (myTile != null)
+				myTile.Join();
 			myTile = null;
 			renderer = null;
 			extractor = null;

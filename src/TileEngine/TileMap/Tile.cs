@@ -208,13 +208,14 @@ namespace TileEngine.TileMap
                                 color.b = (byte)((col >> 16) & 0xff);
                                 color.a = 1;
 
-                                // The particle is built later. The delegate captures the loop
-                                // variables, so it resolves the position with whatever values they
-                                // hold at the moment it runs.
+                                // The particle may be built later, so the delegate captures its
+                                // own copies of this voxel's position and colour.
+                                int px = sampleX, py = sampleY, pz = sampleZ;
+                                Color32 pcolor = color;
                                 system.Add(delegate(ref TileEngine.Particles.Particle particle)
                                 {
-                                    VoxelToWorld(sampleX, sampleY, sampleZ, ref particle.position);
-                                    particle.color = color;
+                                    VoxelToWorld(px, py, pz, ref particle.position);
+                                    particle.color = pcolor;
 
 
                                     action(ref particle);
@@ -379,6 +380,7 @@ namespace TileEngine.TileMap
                 if (translatedMesh != null)
                 {
                     translatedMesh.Clear(false);
+                    UnityEngine.Object.Destroy(translatedMesh);
                     translatedMesh = null;
                 }
             }

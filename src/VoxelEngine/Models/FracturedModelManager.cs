@@ -80,9 +80,12 @@ namespace VoxelEngine.Models
 
 			if (max < length)
 			{
-				// Objects being removed are only deactivated, not destroyed.
+				// Objects being removed are destroyed with their meshes.
 				for (int i = max; i < pool.Length; ++i)
-					pool[i].SetActive(false);
+				{
+					UnityEngine.Object.Destroy(pool[i].GetComponent<MeshFilter>().sharedMesh);
+					UnityEngine.Object.Destroy(pool[i]);
+				}
 			}
 
 			Array.Resize(ref pool, max);

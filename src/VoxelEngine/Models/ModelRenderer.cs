@@ -99,9 +99,9 @@ namespace VoxelEngine.Models
             result.SetModel(parent);
 
             // Part names are compared in lower case, so "Neck" and "neck" both match.
-            var baseAsset = asset.parts.FirstOrDefault(a => a.name.ToLower() == "neck");
-            var legBase = asset.parts.FirstOrDefault(a => a.name.ToLower() == "torso_base");
-            var torsoBase = asset.parts.FirstOrDefault(a => a.name.ToLower() == "l_arm_base");
+            var baseAsset = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "neck");
+            var legBase = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "torso_base");
+            var torsoBase = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "l_arm_base");
             result.forward = torsoBase == null ? Vector3.forward : torsoBase.centerOffset;
             result.up = legBase == null ? Vector3.up : legBase.centerOffset;
 

@@ -3,8 +3,8 @@ using UnityEngine;
 namespace VoxelEngine.Renderers
 {
     /// <summary>
-    /// Runs every face colour through the adjustment before adding it. The adjustment must not be
-    /// null, because AddFace calls it with no check.
+    /// Runs every face colour through the adjustment before adding it; without an adjustment the
+    /// colour is added as it is.
     /// </summary>
     public class AdjustableSimpleRenderBuffer : SimpleRenderBuffer
     {
@@ -18,7 +18,7 @@ namespace VoxelEngine.Renderers
 
         public override void AddFace(ref Vector3 pos, BlockFace face, ref Color32 color, float idx = 1, float idy = 1, float idz = 1)
         {
-            var color2 = adjustment(ref color);
+            var color2 = adjustment == null ? color : adjustment(ref color);
             base.AddFace(ref pos, face, ref color2, idx, idy, idz);
         }
     }

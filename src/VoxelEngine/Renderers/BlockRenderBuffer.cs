@@ -146,6 +146,14 @@ namespace VoxelEngine.Renderers
                 colors.Add(color);
                 colors.Add(color);
                 colors.Add(color);
+
+                if (createUvs)
+                {
+                    uvs.Add(new Vector2(1, 0));
+                    uvs.Add(new Vector2(1, 1));
+                    uvs.Add(new Vector2(0, 1));
+                    uvs.Add(new Vector2(0, 0));
+                }
    
                 ++faceCount;
             }

@@ -212,7 +212,7 @@ namespace VoxelEngine.Renderers
                 
                 // The gradient is kept in the upper seven bits of alpha. At s = 0, a is 2; at s =
                 // 0.5, a is 122.
-                var a = (byte)((1 + s * (255 - 135)) * 2);
+                var a = (byte)((int)(1 + s * (255 - 135)) * 2);
                 
                 // The lowest bit records whether the source alpha was at least 8.
                 if (color.a >= 8) a |= 0x1;
@@ -227,13 +227,13 @@ namespace VoxelEngine.Renderers
                         colors.Add(color);
                         break;
                     default:
-                        // On side faces, the two upper vertices are coloured using the height of
-                        // the face's top, pos.y + idy, so alpha blends up the face. Their low bit
-                        // is not set.
+                        // On side faces, the two upper vertices are coloured on the same scale using
+                        // the height of the face's top, pos.y + idy, so alpha blends up the face.
+                        // Their low bit is not set.
                         colors.Add(color);
 
                         s = Mathf.Clamp((pos.y - bottomY + idy) / 20.0f, 0, 1);
-                        color.a = (byte)(1 + s * 250.0f);
+                        color.a = (byte)((int)(1 + s * (255 - 135)) * 2);
                         colors.Add(color);
                         colors.Add(color);
                         // The last vertex, at the bottom of the face, goes back to the base alpha.
