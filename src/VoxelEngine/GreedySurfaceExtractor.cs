@@ -16,13 +16,13 @@ namespace VoxelEngine
 		private int[] mask;
 		private int[] x;
 		private int[] q;
-		private int[] v;
+		private int[] rangeStart;
 		private int[] du;
 		private int[] dv;
-		private int[] largerWidth;
+		private int[] rangeEnd;
 		private float[] lightMap;
 
-		private static BlockFace[] upDirectionShift = new BlockFace[] {
+		private static BlockFace[] axisFaces = new BlockFace[] {
 			// Normal direction
 			BlockFace.West,
 			BlockFace.North,
@@ -42,8 +42,8 @@ namespace VoxelEngine
 			int largest = Math.Max(largestSide* largestSide, (dy+2)*largestSide);
 			x = new int[3];
 			q = new int[3];
-			v = new int[3];
-			largerWidth = new int[3];
+			rangeStart = new int[3];
+			rangeEnd = new int[3];
 			du = new int[3];
 			dv = new int[3];
 			mask = new int[largest];
@@ -75,11 +75,11 @@ namespace VoxelEngine
 			int maskPos;
 			int block1;
 			int block2;
-			int width;
-			int height;
-			int blkHeight;
-			int blkWidth;
-			int wMax;
+			int maskOffset;
+			int sliceEnd;
+			int rowEnd;
+			int columnStart;
+			int columnEnd;
 			int n,d;
 			int quadWidth;
 			int quadHeight;
@@ -108,67 +108,67 @@ namespace VoxelEngine
 
 			renderer.Begin(centerPoint);
 
-			bool isUsingLight; byte light;
+			bool isReversed; byte light;
 
 			Color32 col = new Color32();
-			int otherside;
+			int rowStart;
 
 #region Variable initialization
 			q[0] = voxelData.Dx+1;
 			q[1] = voxelData.Dz+1;
 			q[2] = voxelData.Dy+1;
-			v[0] = bounds.x1-1;
-			v[1] = bounds.z1-1;
-			v[2] = bounds.y1-1;
+			rangeStart[0] = bounds.x1-1;
+			rangeStart[1] = bounds.z1-1;
+			rangeStart[2] = bounds.y1-1;
 
 			// A bound starting at 1 is widened to -1 so border faces at the edge of the data are
 			// included.
-			if (v[0] == 0)
-				v[0] = -1;
-			if (v[1] == 0)
-				v[1] = -1;
+			if (rangeStart[0] == 0)
+				rangeStart[0] = -1;
+			if (rangeStart[1] == 0)
+				rangeStart[1] = -1;
 
-			largerWidth[0] = Math.Min(voxelData.Dx, bounds.x2+1);
-			largerWidth[1] = Math.Min(voxelData.Dz, bounds.z2+1);
-			largerWidth[2] = Math.Min(voxelData.Dy, bounds.y2+1);
+			rangeEnd[0] = Math.Min(voxelData.Dx, bounds.x2+1);
+			rangeEnd[1] = Math.Min(voxelData.Dz, bounds.z2+1);
+			rangeEnd[2] = Math.Min(voxelData.Dy, bounds.y2+1);
 #endregion
 
 			for (int i=0; i<3; ++i)
 			{
 				d = i %3;
 				int u = (d + 1) % 3;
-				int clockwise = (d + 2) % 3;
+				int v = (d + 2) % 3;
 				// Swaps the in-plane axes for one direction so face winding matches the other two
 				// passes.
-				if (u == 1 && clockwise == 2)
+				if (u == 1 && v == 2)
 				{
 					u = 2;
-					clockwise = 1;
+					v = 1;
 				}
 
 				du[0] = du[1] = du[2] = dv[0] = dv[1] = dv[2] = 0;
 				du[d] = 1;
 				
-				height = largerWidth[d];
-				blkHeight = largerWidth[clockwise];
-				wMax = largerWidth[u];
-				blkWidth = v[u];
-				n = v[d];
-				otherside = v[clockwise];
-				width = 1 + voxelData.Dx;
+				sliceEnd = rangeEnd[d];
+				rowEnd = rangeEnd[v];
+				columnEnd = rangeEnd[u];
+				columnStart = rangeStart[u];
+				n = rangeStart[d];
+				rowStart = rangeStart[v];
+				maskOffset = 1 + voxelData.Dx;
 
-				for (x[d] = n; x[d] < height; ++x[d])
+				for (x[d] = n; x[d] < sliceEnd; ++x[d])
 				{
-					maskPos = width;
+					maskPos = maskOffset;
 					int firstRow = -1;
 					int lastRow = -1;
-					for (x[clockwise] = otherside; x[clockwise] < blkHeight; ++x[clockwise])
+					for (x[v] = rowStart; x[v] < rowEnd; ++x[v])
 					{
-						for (x[u] = blkWidth; x[u] < wMax; ++x[u], ++maskPos)
+						for (x[u] = columnStart; x[u] < columnEnd; ++x[u], ++maskPos)
 						{
 							// Keeps the colour bits and flag bits 0x38000000 and drops the others.
-							block1 = voxelData.GetData(x[0], x[2], x[1]) & 0x38FFFFFF;
-							block2 = voxelData.GetData(x[0] + du[0], x[2] + du[2], x[1] + du[1]) & 0x38FFFFFF;
+							block1 = voxelData.GetData(x[0], x[2], x[1]) & (0xFFFFFF | VoxelResource.EmissionMask);
+							block2 = voxelData.GetData(x[0] + du[0], x[2] + du[2], x[1] + du[1]) & (0xFFFFFF | VoxelResource.EmissionMask);
 
 							// A face belongs to whichever voxel is solid; a negative value marks a
 							// face seen from the far side.
@@ -188,48 +188,48 @@ namespace VoxelEngine
 									// Light is sampled from the empty voxel in front of the face.
 									if (block1 < 0)
 									{
-										isUsingLight = true;
+										isReversed = true;
 										light = data.GetLightData(x[0], x[2], x[1]);
 									}
 									else
 									{
-										isUsingLight = false;
+										isReversed = false;
 										light = data.GetLightData(x[0] + du[0], x[2] + du[2], x[1] + du[1]);
 									}
 
-									flags = (Math.Abs(block1) & 0x38000000);
+									flags = (Math.Abs(block1) & VoxelResource.EmissionMask);
 									col = HelperFunctions.IntToColor(Math.Abs(block1));
 									// light must not exceed MaxLight, or the index goes negative.
 									col = Color32.Lerp(Color.black, col, lightMap[EngineSettings.MaxLight-light]);
 									block1 = HelperFunctions.ColorToInt(ref col) | flags;
 
-									if (isUsingLight)
+									if (isReversed)
 										block1 *=-1;
 								}
 								mask[maskPos] = block1;
 								if (firstRow == -1)
-									firstRow = x[clockwise];
-								lastRow = x[clockwise];
+									firstRow = x[v];
+								lastRow = x[v];
 							}
 						}
 					}
 
 					if (firstRow != -1)
 					{
-						maskPos = (firstRow - otherside) * (wMax - blkWidth);
+						maskPos = (firstRow - rowStart) * (columnEnd - columnStart);
 						for (int row = firstRow; row <= lastRow; ++row)
 						{
-							n = blkWidth;
-							while (n < wMax)
+							n = columnStart;
+							while (n < columnEnd)
 							{
-								block1 = mask[maskPos+ width]; 
+								block1 = mask[maskPos+ maskOffset]; 
 								if (block1 != 0)
 								{
-									origPos = maskPos + width;
+									origPos = maskPos + maskOffset;
 									quadWidth = 1;
 									// Grow the quad along the row while values are equal, then
 									// grow downward while whole rows match.
-									while (n + quadWidth < wMax && block1 == mask[origPos + quadWidth])
+									while (n + quadWidth < columnEnd && block1 == mask[origPos + quadWidth])
 										++quadWidth;
 									
 									
@@ -237,7 +237,7 @@ namespace VoxelEngine
 									bool rowMatches = true;
 									while (rowMatches && row + quadHeight <= lastRow)
 									{
-										origPos += wMax - blkWidth;
+										origPos += columnEnd - columnStart;
 										for (int k = 0; k < quadWidth; ++k)
 										{
 											if (mask[origPos + k] != block1)
@@ -251,11 +251,11 @@ namespace VoxelEngine
 									}
 
 									x[u] = n;
-									x[clockwise] = row;
+									x[v] = row;
 									
 									dv[d] = 1;
 									dv[u] = quadWidth;
-									dv[clockwise] = quadHeight;
+									dv[v] = quadHeight;
 
 									if (block1 < 0)
 									{
@@ -270,7 +270,7 @@ namespace VoxelEngine
 										vert.x = x[0] + du[0];
 										vert.y = x[2] + du[2];
 										vert.z = x[1] + du[1];
-										renderer.AddFace(ref vert, upDirectionShift[d + 3], ref col, dv[0], dv[2], dv[1]);
+										renderer.AddFace(ref vert, axisFaces[d + 3], ref col, dv[0], dv[2], dv[1]);
 									}
 									else
 									{
@@ -282,16 +282,16 @@ namespace VoxelEngine
 										vert.x = x[0];
 										vert.y = x[2];
 										vert.z = x[1];
-										renderer.AddFace(ref vert, upDirectionShift[d], ref col, dv[0], dv[2], dv[1]);
+										renderer.AddFace(ref vert, axisFaces[d], ref col, dv[0], dv[2], dv[1]);
 									}
 									
-									clearPos = maskPos + width;
+									clearPos = maskPos + maskOffset;
 									for (int k = 0; k < quadHeight; ++k)
 									{
 										// Clear the merged area so those cells are not emitted a
 										// second time.
 										Array.Clear(mask, clearPos, quadWidth);
-										clearPos += wMax-blkWidth;
+										clearPos += columnEnd-columnStart;
 									}
 									
 									n += quadWidth;
