@@ -19,28 +19,28 @@ namespace VoxelEngine.Renderers
         public byte flag;
 
         Quaternion rotation;
-        Vector3 back, right, up, newup;
+        Vector3 back, right, up, diagonal;
         float scale = 1.0f;
         /// <summary>
         /// The quad edge is 1.8 times the position scale, so neighbouring quads overlap.
         /// </summary>
-        float scale2 = 1.8f;
+        float quadScale = 1.8f;
 
         public Vector3 Center { get { return center; } }
         public void SetScale(float scale)
         {
             this.scale = scale;
-            this.scale2 = scale * 1.8f;
+            this.quadScale = scale * 1.8f;
         }
         public void SetTransform(Vector3 forward, Vector3 up)
         {
             rotation = Quaternion.LookRotation(forward, up);
             back = Vector3.back;
-            this.up = rotation * new Vector3(0, 1, 0);
+            this.up = rotation * Vector3.up;
             // The third corner sits diagonally across from the first, so vertices 0 to 3 go around
             // the quad in order.
-            newup = rotation * new Vector3(1, 1, 0);
-            right = rotation * new Vector3(1, 0, 0);
+            diagonal = rotation * new Vector3(1, 1, 0);
+            right = rotation * Vector3.right;
         }
 
         public void Begin(Vector3 center)
@@ -83,15 +83,15 @@ namespace VoxelEngine.Renderers
             x *= scale;
             y *= scale;
             z *= scale;
-            float dx = idx*scale2;
-            float dy = idy*scale2;
-            float dz = idz*scale2;
+            float dx = idx*quadScale;
+            float dy = idy*quadScale;
+            float dz = idz*quadScale;
             
             vertices.Add(new Vector3(x, y, z));
             // Each axis is scaled by its own size, so a quad whose sizes differ is stretched along
             // the rotated axes.
             vertices.Add(new Vector3(x + up.x * dx, y + up.y * dy, z + up.z * dz));
-            vertices.Add(new Vector3(x + newup.x * dx, y + newup.y * dy, z + newup.z * dz));
+            vertices.Add(new Vector3(x + diagonal.x * dx, y + diagonal.y * dy, z + diagonal.z * dz));
             vertices.Add(new Vector3(x + right.x * dx, y + right.y * dy, z + right.z * dz));
 
             // Every vertex gets the same fixed back normal, whatever the rotation.

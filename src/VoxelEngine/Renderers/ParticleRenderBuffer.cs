@@ -10,11 +10,11 @@ namespace VoxelEngine.Renderers
     {
         FastList<Vector3> vertices = new FastList<Vector3>();
         FastList<Vector2> uvs = new FastList<Vector2>();
-        FastList<int> triangles = new FastList<int>();
+        FastList<int> indices = new FastList<int>();
         FastList<Color32> colors = new FastList<Color32>();
         FastList<Vector3> normals = new FastList<Vector3>();
         
-        int faceCount;
+        int pointCount;
         Vector3 center;
         float scale = 1.0f;
         public bool renderBottom;
@@ -31,10 +31,10 @@ namespace VoxelEngine.Renderers
             uvs.Clear();
             vertices.Clear();
             colors.Clear();
-            triangles.Clear();
+            indices.Clear();
             normals.Clear();
 
-            faceCount = 0;
+            pointCount = 0;
         }
 
         public void UpdateMesh(Mesh mesh)
@@ -45,8 +45,8 @@ namespace VoxelEngine.Renderers
             mesh.uv = uvs.ToArray();
             mesh.normals = normals.ToArray();
             // The indices run 0..n-1, one per point, and are set with SetIndices because they are
-            // not triangles.
-            mesh.SetIndices(triangles.ToArray(), MeshTopology.Points, 0);
+            // not indices.
+            mesh.SetIndices(indices.ToArray(), MeshTopology.Points, 0);
         }
 
         public MeshData[] CreateMeshData()
@@ -70,11 +70,11 @@ namespace VoxelEngine.Renderers
         {
             vertices.Add(pos);
             colors.Add(color);
-            triangles.Add(faceCount);
+            indices.Add(pointCount);
             // The size is stored 1.3 times larger.
             uvs.Add(new Vector2(size * 1.3f, 0));
             normals.Add(speed);
-            faceCount++;
+            pointCount++;
         }
     }
 }
