@@ -7,6 +7,7 @@ using VoxelEngine.Services;
 using System.Threading;
 using VoxelEngine.Renderers;
 using VoxelEngine.TileEngine.Generators;
+using VoxelPhysics;
 
 namespace TileEngine.Particles
 {
@@ -322,9 +323,9 @@ namespace TileEngine.Particles
 		{
 			TEParticle p;
             int top = -1;
-			float chunkForce;
+			float speed;
 			int workSize = Mathf.Min(maxParticles, maxCurrentParticle);
-			Vector3 normal;
+			Vector3 velocity;
 			int splatterCount = 0;
 			renderBuffers[num].Begin(Vector3.zero);
 			// Adding one makes the ranges cover workSize even when it doesn't divide evenly; e.g.
@@ -345,26 +346,26 @@ namespace TileEngine.Particles
 				
 				if((p.flags & TEParticleFlag.Static) == 0)
 				{
-					chunkForce = p.velocity.magnitude;
+					speed = p.velocity.magnitude;
 					// Quadratic drag: the speed loss grows with the square of the speed.
-					chunkForce -= chunkForce * chunkForce * p.drag * deltaTimeCached; 
+					speed -= speed * speed * p.drag * deltaTimeCached; 
 
-					normal = p.velocity;
-					normal.Normalize();
+					velocity = p.velocity;
+					velocity.Normalize();
 
-					normal.x *= chunkForce;
-					normal.y *= chunkForce;
-					normal.z *= chunkForce;
+					velocity.x *= speed;
+					velocity.y *= speed;
+					velocity.z *= speed;
 
 					if((p.flags & TEParticleFlag.NoGravity) == 0)
-						normal.y -= 9.8f * deltaTimeCached;
+						velocity.y -= PhysicsHelper.gravity * deltaTimeCached;
 
 					// Each living well pulls the particles within its size toward it.
 					for(int w = 0; w < wells.Count; w++)
 					{
 						Vector3 pull = wells[w].position - p.position;
 						if(pull.magnitude <= wells[w].size)
-							normal += pull.normalized * (wells[w].gravity * deltaTimeCached);
+							velocity += pull.normalized * (wells[w].gravity * deltaTimeCached);
 					}
 
 					if((p.flags & TEParticleFlag.Splatter) != 0)
@@ -373,10 +374,10 @@ namespace TileEngine.Particles
 					}
 
                     // Distance travelled this frame, used as the ray length for collision.
-                    float vmag = normal.magnitude * deltaTimeCached;
+                    float vmag = velocity.magnitude * deltaTimeCached;
 					
 					modRay.origin = p.position;
-					modRay.direction = normal;
+					modRay.direction = velocity;
 
 					float hitDistance;
 					Vector3 hitNormal;
@@ -422,37 +423,37 @@ namespace TileEngine.Particles
 							
 							// The particle is no longer alive; zeroing vertical speed only stops
 							// it moving further this frame.
-							normal.y = 0.0f;
+							velocity.y = 0.0f;
 						}
 						else if((p.flags & TEParticleFlag.DestroyOnCollision) != 0)
 						{
 							p.flags &= ~TEParticleFlag.Alive;
-							normal = Vector3.zero;
+							velocity = Vector3.zero;
 						}
 						else
 						{					
 							// Bounce keeps half the speed, then loses another five percent.
-							normal = Vector3.Reflect(normal, hitNormal) * 0.5f;	
-							normal.x *= 0.95f;
-							normal.y *= 0.95f;
-							normal.z *= 0.95f;
+							velocity = Vector3.Reflect(velocity, hitNormal) * PhysicsHelper.bounceFactor;	
+							velocity.x *= PhysicsHelper.floorDrag;
+							velocity.y *= PhysicsHelper.floorDrag;
+							velocity.z *= PhysicsHelper.floorDrag;
 							
 							// this is a workaround so we don't jitter like crazy
-							if(Mathf.Abs(normal.y) < 1.0f && hitNormal.y != 0.0f)
+							if(Mathf.Abs(velocity.y) < 1.0f && hitNormal.y != 0.0f)
 							{
-								p.position += normal * deltaTimeCached;
+								p.position += velocity * deltaTimeCached;
 								p.flags |= TEParticleFlag.Static;
-								normal.z = normal.y = normal.x = 0.0f;
+								velocity.z = velocity.y = velocity.x = 0.0f;
 								
 							}
 						}
 					}
 
-					p.position.x += normal.x * deltaTimeCached;
-					p.position.y += normal.y * deltaTimeCached;
-					p.position.z += normal.z * deltaTimeCached;
+					p.position.x += velocity.x * deltaTimeCached;
+					p.position.y += velocity.y * deltaTimeCached;
+					p.position.z += velocity.z * deltaTimeCached;
 					
-					p.velocity = normal;
+					p.velocity = velocity;
 				}
 				
 				p.lifetime -= deltaTimeCached;

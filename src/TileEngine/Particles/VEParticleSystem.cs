@@ -115,7 +115,7 @@ namespace TileEngine.Particles
 			foreach (var t in _koWorkers)
 			{
 				t.FinishWork();
-                _liveSplatterCount += t.livingParticles;
+                _liveSplatterCount += t.liveSplatterCount;
 			}
 			foreach (var t in _koWorkers)
 			{

@@ -5,6 +5,7 @@ using VoxelEngine.TileEngine.TileMap;
 using TileEngine.TileMap;
 using VoxelEngine.TileEngine.Particles;
 using TileEngine.Particles;
+using VoxelPhysics;
 
 namespace VoxelEngine.TileEngine.Particles
 {
@@ -24,15 +25,15 @@ namespace VoxelEngine.TileEngine.Particles
 		float totalTime;
 		float lastDeltaTime;
 
-		float dK;	// 0.5 * dt^2
+		float halfDtSquared;	// 0.5 * dt^2
 
-		int livingCount;
+		int splatterCount;
 
 		internal List<VoxelModification> splatters;
 
 		internal UnityEngine.Mesh mesh;
 
-		internal int livingParticles;
+		internal int liveSplatterCount;
 		public ParticleSystemHandler(Map map, int maxParticles)
 		{
 			splatters = new List<VoxelModification>();
@@ -79,10 +80,10 @@ namespace VoxelEngine.TileEngine.Particles
 
 		protected override void DoWork()
 		{
-			livingCount = 0;
+			splatterCount = 0;
 
-			// dK is the 0.5*dt^2 term of the position update; a dt of 0.02 gives 0.0002.
-			dK = 0.5f * lastDeltaTime * lastDeltaTime;
+			// halfDtSquared is the 0.5*dt^2 term of the position update; a dt of 0.02 gives 0.0002.
+			halfDtSquared = 0.5f * lastDeltaTime * lastDeltaTime;
 					
 			renderBuffer.Begin(UnityEngine.Vector3.zero);
 			for (int i = 0; i < particles.Length; i++)
@@ -91,14 +92,14 @@ namespace VoxelEngine.TileEngine.Particles
 					HandleParticle(ref particles[i]);
 				}
 			
-			this.livingParticles = livingCount;
+			this.liveSplatterCount = splatterCount;
 		}
 
 
 		void HandleParticle(ref Particle particle)
 		{
 			// A negative lifetime skips the particle entirely, so it is neither moved nor drawn,
-			// but its Active flag stays set.
+			// but its IsAlive flag stays set.
 			if (particle.lifetime < 0)
 				return;
 
@@ -107,7 +108,7 @@ namespace VoxelEngine.TileEngine.Particles
 				particle.vx = particle.vy = particle.vz = particle.ax = particle.ay = particle.az = 0;
 			
 			UnityEngine.Vector3 norm;
-			float solution_distance;
+			float hitDistance;
 
 			
 			PositionVector displacement = new PositionVector();
@@ -130,11 +131,11 @@ namespace VoxelEngine.TileEngine.Particles
 
 			// Gravity is folded into the y force, so ay already includes it.
 			if ((particle.flags & ParticleFlags.NoGravity) == 0)
-				dragForce_y -= particle.mass * 9.8f;
+				dragForce_y -= particle.mass * PhysicsHelper.gravity;
 			// calculate new displacement
-			displacement.x2 = displacement.x1 + particle.vx * lastDeltaTime + particle.ax * dK;
-			displacement.y2 = displacement.y1 + particle.vy * lastDeltaTime + particle.ay * dK;
-			displacement.z2 = displacement.z1 + particle.vz * lastDeltaTime + particle.az * dK;
+			displacement.x2 = displacement.x1 + particle.vx * lastDeltaTime + particle.ax * halfDtSquared;
+			displacement.y2 = displacement.y1 + particle.vy * lastDeltaTime + particle.ay * halfDtSquared;
+			displacement.z2 = displacement.z1 + particle.vz * lastDeltaTime + particle.az * halfDtSquared;
 
 			// update velocity
 
@@ -150,19 +151,19 @@ namespace VoxelEngine.TileEngine.Particles
 
 			UnityEngine.Ray ray = new UnityEngine.Ray(displacement.Start, displacement.Direction);
 			// bounce
-			if ((particle.flags & (ParticleFlags.NoCollisions | ParticleFlags.IsStatic)) == 0 && map.IntersectRay(ref ray, displacement.Magnitude(), out solution_distance, out norm, false, (particle.flags & ParticleFlags.CollideWithProps) == 0, false))
+			if ((particle.flags & (ParticleFlags.NoCollisions | ParticleFlags.IsStatic)) == 0 && map.IntersectRay(ref ray, displacement.Magnitude(), out hitDistance, out norm, false, (particle.flags & ParticleFlags.CollideWithProps) == 0, false))
 			{
 				if ((particle.flags & ParticleFlags.IsSplatter) != 0)
 				{
-					Splatter(ref particle, ref ray, ref norm, solution_distance);
+					Splatter(ref particle, ref ray, ref norm, hitDistance);
 					return;
 				}
 				else
 				{
 					// The particle dies, bounces or rests from the hit point.
-					displacement.x2 = ray.origin.x + ray.direction.x * solution_distance;
-					displacement.y2 = ray.origin.y + ray.direction.y * solution_distance;
-					displacement.z2 = ray.origin.z + ray.direction.z * solution_distance;
+					displacement.x2 = ray.origin.x + ray.direction.x * hitDistance;
+					displacement.y2 = ray.origin.y + ray.direction.y * hitDistance;
+					displacement.z2 = ray.origin.z + ray.direction.z * hitDistance;
 					if ((particle.flags & ParticleFlags.DestroyOnCollision) != 0)
 						particle.flags = ParticleFlags.None;
 					else
@@ -170,7 +171,7 @@ namespace VoxelEngine.TileEngine.Particles
 						// Reflected speed is halved. If its vertical part is below 1 and the
 						// surface normal has a y part, the particle stops and rests instead of
 						// bouncing.
-						UnityEngine.Vector3 newVelocity = UnityEngine.Vector3.Reflect(particle.Velocity(), norm) * 0.5f;
+						UnityEngine.Vector3 newVelocity = UnityEngine.Vector3.Reflect(particle.Velocity(), norm) * PhysicsHelper.bounceFactor;
 						if (UnityEngine.Mathf.Abs(newVelocity.y) < 1 && norm.y != 0)
 						{
 							displacement.x2 += newVelocity.x * lastDeltaTime;
@@ -181,9 +182,9 @@ namespace VoxelEngine.TileEngine.Particles
 						}
 						else
 						{
-							particle.vx = newVelocity.x * 0.95f;
-							particle.vy = newVelocity.y * 0.95f;
-							particle.vz = newVelocity.z * 0.95f;
+							particle.vx = newVelocity.x * PhysicsHelper.floorDrag;
+							particle.vy = newVelocity.y * PhysicsHelper.floorDrag;
+							particle.vz = newVelocity.z * PhysicsHelper.floorDrag;
 						}
 					}
 				}
@@ -206,7 +207,7 @@ namespace VoxelEngine.TileEngine.Particles
 			particle.color.a = particle.EmissionLevel;
 
 			if ((particle.flags & ParticleFlags.IsSplatter) != 0)
-				livingCount++;
+				splatterCount++;
 			
 			renderBuffer.AddFace(ref particle.position, BlockFace.Top, ref particle.color, particle.size, particle.size, particle.size);
 		}
