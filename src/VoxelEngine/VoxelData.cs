@@ -1,4 +1,5 @@
 using UnityEngine;
+using TileEngine;
 
 namespace VoxelEngine
 {
@@ -52,8 +53,7 @@ namespace VoxelEngine
                 for (z = 0; z < dz; z++)
                     for (x = 0; x < dx; x++)
                     {
-                        int newData = GetData(x, y, z);
-                        data.SetData(x, y, z, newData);
+                        data.SetData(x, y, z, GetData(x, y, z));
                     }
         }
 
@@ -81,11 +81,10 @@ namespace VoxelEngine
 
             if (destructableBounds == null)
                 destructableBounds = bounds.Clone();
-            int i = 0;
             // -1 marks an axis that is still unset. If every cell is empty, the result stays -1,
             // apart from y2, which becomes 0.
             var result = new IntRect(-1);
-            var result2 = new IntRect(-1);
+            var destructableResult = new IntRect(-1);
             bounds.ForEach((x, y, z) =>
             {
                 int d = GetData(x, y, z);
@@ -101,21 +100,21 @@ namespace VoxelEngine
 
 
 
-                if ((d & 0x2000000) == 0)
+                if ((d & VoxelResource.IndestructibleMask) == 0)
                 {
-                    if (result2.x1 == -1 || x < result2.x1) result2.x1 = x;
-                    if (x > result2.x2) result2.x2 = x;
+                    if (destructableResult.x1 == -1 || x < destructableResult.x1) destructableResult.x1 = x;
+                    if (x > destructableResult.x2) destructableResult.x2 = x;
 
-                    if (result2.y1 == -1 || y < result2.y1) result2.y1 = y;
-                    if (y > result2.y2) result2.y2 = y;
+                    if (destructableResult.y1 == -1 || y < destructableResult.y1) destructableResult.y1 = y;
+                    if (y > destructableResult.y2) destructableResult.y2 = y;
 
-                    if (result2.z1 == -1 || z < result2.z1) result2.z1 = z;
-                    if (z > result2.z2) result2.z2 = z;
+                    if (destructableResult.z1 == -1 || z < destructableResult.z1) destructableResult.z1 = z;
+                    if (z > destructableResult.z2) destructableResult.z2 = z;
                 }
             });
             result.y2 = Mathf.Min(Dy - 1, result.y2 + 1);//+1 for fixing Artifacts when testing is there is voxel above
-            result2.y2 = Mathf.Min(Dy - 1, result2.y2 + 1);
-            bounds = result; destructableBounds = result2;
+            destructableResult.y2 = Mathf.Min(Dy - 1, destructableResult.y2 + 1);
+            bounds = result; destructableBounds = destructableResult;
         }
 
 

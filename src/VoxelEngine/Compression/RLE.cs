@@ -60,14 +60,14 @@ namespace VoxelEngine.Compression
 				if (data[index-1] == value)
 					return;
 
-				int pl = data[index-2];
-				int valueOl = data[index-1];
+				int runLength = data[index-2];
+				int oldValue = data[index-1];
 
 				
 				// Offset of the cell inside its run; posR cells stay before it and sizeR cells
 				// stay after it.
-				int posR = pl + position -1;
-				int sizeR = pl - posR - 1;
+				int posR = runLength + position -1;
+				int sizeR = runLength - posR - 1;
 
 				int sizePlus = 0;
 
@@ -115,7 +115,7 @@ namespace VoxelEngine.Compression
 					if (sizeR > 0)
 					{
 						data[index++] = sizeR;
-						data[index++] = valueOl;
+						data[index++] = oldValue;
 					}
 				}
 				else
@@ -146,44 +146,44 @@ namespace VoxelEngine.Compression
 		/// </summary>
 		internal static int[] EncodeVoxels (int[][] data, int dx, int dy, int dz)
 		{
-			int reff = 0;
+			int column = 0;
 			int k, j;
 			int[] rle;
 			int rleIndex;
 			
-			int[] extenal = new int[dx*dy*dz];
-			reff = 0;
+			int[] voxels = new int[dx*dy*dz];
+			column = 0;
 			int dx_dy = dx*dy;
 			for (k = 0; k < dy; k++)
 			{
 				for (j = 0; j < dx; j++)
 				{
-					rle = data[reff];
+					rle = data[column];
 					// A null column stays all zero.
 					if (rle == null)
-						reff++;
+						column++;
 					else
 					{
 						rleIndex = 0;
-						int index = reff;
+						int index = column;
 						while(rleIndex < rle.Length)
 						{
-							int rleSize = (int)rle[rleIndex++];
-							int rleDataValue =(int)rle[rleIndex++];
+							int rleSize = rle[rleIndex++];
+							int rleDataValue = rle[rleIndex++];
 							
 							for (int cs = 0; cs < rleSize; cs++)
 							{
-								extenal[index] = rleDataValue;
+								voxels[index] = rleDataValue;
 								index += dx_dy;
 							}
 						}
 						
-						reff++;
+						column++;
 						
 					}
 				}
 			}
-			return extenal;
+			return voxels;
 		}
 	}
 }

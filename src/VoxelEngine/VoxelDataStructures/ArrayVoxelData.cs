@@ -45,7 +45,7 @@ namespace VoxelEngine.VoxelDataStructures
 
         public sealed override int GetHeight(int x, int z)
         {
-            return (int)Heightmap[hOffset + x + z * zScan];
+            return Heightmap[hOffset + x + z * zScan];
         }
 
         public override void Clear()
@@ -96,7 +96,7 @@ namespace VoxelEngine.VoxelDataStructures
             for (i = 0; i < oldList.Count; i++)
             {
                 int index = oldList[i];
-                int data = Lightmap[index];
+                int light = Lightmap[index];
                 // Recovers padded-grid coordinates from the flat index. This uses the unpadded y
                 // scan, so it matches getIndex.
                 int ly = (index / yScan) - 2;
@@ -104,28 +104,28 @@ namespace VoxelEngine.VoxelDataStructures
                 int lx = index % zScan - 2;
                 // Light moving down keeps its full strength, so open sky reaches the floor. Every
                 // other direction loses 1.
-                if (ly > lightbounds.y1) GenerateLightData(index - yScan, (byte)(data - 1 + 1), newList);
-                if (ly < lightbounds.y2) GenerateLightData(index + yScan, (byte)(data - 1), newList);
+                if (ly > lightbounds.y1) GenerateLightData(index - yScan, (byte)light, newList);
+                if (ly < lightbounds.y2) GenerateLightData(index + yScan, (byte)(light - 1), newList);
 
-                if (lx >= lightbounds.x1) GenerateLightData(index - 1, (byte)(data - 1), newList);
-                if (lx <= lightbounds.x2) GenerateLightData(index + 1, (byte)(data - 1), newList);
+                if (lx >= lightbounds.x1) GenerateLightData(index - 1, (byte)(light - 1), newList);
+                if (lx <= lightbounds.x2) GenerateLightData(index + 1, (byte)(light - 1), newList);
 
-                if (lz >= lightbounds.z1) GenerateLightData(index - zScan, (byte)(data - 1), newList);
-                if (lz <= lightbounds.z2) GenerateLightData(index + zScan, (byte)(data - 1), newList);
+                if (lz >= lightbounds.z1) GenerateLightData(index - zScan, (byte)(light - 1), newList);
+                if (lz <= lightbounds.z2) GenerateLightData(index + zScan, (byte)(light - 1), newList);
             }
             oldList.Clear();
         }
 
-        void GenerateLightData(int index, byte data, List<int> newList)
+        void GenerateLightData(int index, byte light, List<int> newList)
         {
             {
                 // Solid cells take no light. A lower or equal value never overwrites, which ends
                 // the fill.
                 if (Data[index] != 0) return;
-                if (Lightmap[index] < data)
+                if (Lightmap[index] < light)
                 {
-                    Lightmap[index] = data;
-                    if (data > 0)
+                    Lightmap[index] = light;
+                    if (light > 0)
                         newList.Add(index);
                 }
             }

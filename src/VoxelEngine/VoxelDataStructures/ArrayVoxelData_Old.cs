@@ -7,13 +7,13 @@ namespace VoxelEngine.VoxelDataStructures
     {
         public int[] Data;
         public byte[] Heightmap;
-        int sxy, sx;
+        int sxz, sx;
         public ArrayVoxelData_Old(int dx, int dy, int dz)
             : base(dx, dy, dz)
         {
             sx = dx;
             // Layout is x fastest, then z, then y.
-            sxy = dx * dz;
+            sxz = dx * dz;
             bounds = new IntRect(0, 0, 0, dx - 1, dy - 1, dz - 1);
             Clear();
         }
@@ -21,13 +21,13 @@ namespace VoxelEngine.VoxelDataStructures
         public override int GetData(int x, int y, int z)
         {
             if (x < 0 || y < 0 || z < 0 || x >= Dx || y >= Dy || z >= Dz) return 0;
-            return Data[x + y * sxy + z * sx];
+            return Data[x + y * sxz + z * sx];
         }
 
         public override void SetData(int x, int y, int z, int value)
         {
             if (x < 0 || y < 0 || z < 0 || x >= Dx || y >= Dy || z >= Dz) return;
-            Data[x + y * sxy + z * sx] = value;
+            Data[x + y * sxz + z * sx] = value;
             if (value != 0 && Heightmap[x + z * sx] < y) Heightmap[x + z * sx] = (byte)y;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using TileEngine;
 using TileEngine.TileMap;
 using VoxelEngine.Compression;
 namespace VoxelEngine.VoxelDataStructures
@@ -59,7 +60,7 @@ namespace VoxelEngine.VoxelDataStructures
 
             Vector3 v = new Vector3();
             // Cells with bit 0x2000000 set ignore removals.
-            if ((d & (0x02000000)) == 0)
+            if ((d & VoxelResource.IndestructibleMask) == 0)
             {
                 for (var i = 0; i < removals.Count; i++)
                 {
@@ -120,9 +121,9 @@ namespace VoxelEngine.VoxelDataStructures
             surface.ApplyTo(target);
         }
 
-        public override int GetHeight(int x, int y)
+        public override int GetHeight(int x, int z)
         {
-            return baseData.GetHeight(x, y);
+            return baseData.GetHeight(x, z);
         }
 
         public override void SetData(int x, int y, int z, int value)

@@ -12,7 +12,7 @@ namespace VoxelEngine.VoxelDataStructures
     {
         private int[][] Data;
         private int[] Height;
-        private int overdraw;
+        private int zStride;
         private IntRect region;
         /// <summary>
         /// These shadow the base fields and hold the region size, not the full grid size.
@@ -23,7 +23,7 @@ namespace VoxelEngine.VoxelDataStructures
             this.region = region;
             Data = new int[region.Dx * region.Dz][];
             Height = new int[region.Dx * region.Dz];
-            overdraw = region.Dx;
+            zStride = region.Dx;
             this.dx = region.Dx;
             this.dy = region.Dy;
             this.dz = region.Dz;
@@ -41,7 +41,7 @@ namespace VoxelEngine.VoxelDataStructures
             y -= region.y1;
             if (x < 0 || y < 0 || z < 0 || x >= dx || y >= dy || z >= dz)
                 return 0;
-            return RLE.GetValue(Data[x + z * overdraw], y);
+            return RLE.GetValue(Data[x + z * zStride], y);
         }
 
         public override void SetData(int x, int y, int z, int value)
@@ -50,7 +50,7 @@ namespace VoxelEngine.VoxelDataStructures
             z -= region.z1;
             y -= region.y1;
             // SetData has no range check, unlike GetData.
-            RLE.SetValue(ref Data[x + z * overdraw], y, value);
+            RLE.SetValue(ref Data[x + z * zStride], y, value);
         }
 
         public override int GetHeight(int x, int z)
@@ -59,7 +59,7 @@ namespace VoxelEngine.VoxelDataStructures
             z -= region.z1;
             if (x < 0 || z < 0 || x >= dx || z >= dz)
                 return 0;
-            return Height[x + z * overdraw];
+            return Height[x + z * zStride];
         }
 
         public static RLEVoxelData Create(VoxelData source, IntRect region, Func<int, int, int, bool> hittest = null)
@@ -76,25 +76,25 @@ namespace VoxelEngine.VoxelDataStructures
                     int prev = 0;
                     int length = 0;
                     int y;
-                    int temp;
+                    int voxel;
                     int height = 0;
                     for (y = 0; y < region.Dy; y++)
                     {
-                        temp = source.GetData(x + region.x1, y + region.y1, z + region.z1);
+                        voxel = source.GetData(x + region.x1, y + region.y1, z + region.z1);
                         // Solid cells rejected by hittest become empty.
-                        if (hittest != null && temp != 0 && !hittest(x + region.x1, y + region.y1, z + region.z1))
-                            temp = 0;
-                        if (temp != prev)
+                        if (hittest != null && voxel != 0 && !hittest(x + region.x1, y + region.y1, z + region.z1))
+                            voxel = 0;
+                        if (voxel != prev)
                         {
                             if (length > 0)
                             {
                                 data.Add(length);
                                 data.Add(prev);
                             }
-                            prev = temp;
+                            prev = voxel;
                             length = 0;
                         }
-                        if (temp != 0)
+                        if (voxel != 0)
                             height = y;
                         length++;
                     }
@@ -105,10 +105,10 @@ namespace VoxelEngine.VoxelDataStructures
                         data.Add(length);
                         data.Add(prev);
                     }
-                    result.Data[x + z * result.overdraw] = data.ToArray();
+                    result.Data[x + z * result.zStride] = data.ToArray();
                     // Height is the topmost solid y relative to region.y1. It is also 0 for an
                     // empty column.
-                    result.Height[x + z * result.overdraw] = height;
+                    result.Height[x + z * result.zStride] = height;
                 }
             return result;
         }

@@ -24,22 +24,22 @@ namespace VoxelEngine.VoxelDataStructures
         public int SegmentsDy { get { return SSY; } }
         public int SegmentSize { get { return segmentSize; } }
         public VoxelData GetSegment(int cx, int cy) { return Segments[cx + cy * SSX]; }
-        VoxelData get(int x, int y)
+        VoxelData GetSegmentAt(int x, int y)
         {
             // Only valid for non-negative coordinates inside the grid.
             return Segments[x / segmentSize + y / segmentSize * SSX];
         }
         public override int GetData(int x, int y, int z)
         {
-            return get(x, y).GetData(x % segmentSize, y % segmentSize, z);
+            return GetSegmentAt(x, y).GetData(x % segmentSize, y % segmentSize, z);
         }
         public override void SetData(int x, int y, int z, int value)
         {
-            get(x, y).SetData(x % segmentSize, y % segmentSize, z, value);
+            GetSegmentAt(x, y).SetData(x % segmentSize, y % segmentSize, z, value);
         }
         public override int GetHeight(int x, int y)
         {
-            return get(x, y).GetHeight(x % segmentSize, y % segmentSize);
+            return GetSegmentAt(x, y).GetHeight(x % segmentSize, y % segmentSize);
         }
 
         public override void Clear()
