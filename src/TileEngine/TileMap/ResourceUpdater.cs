@@ -19,7 +19,7 @@ namespace TileEngine.TileMap
 		object sync;
 		object syncqueue;
 
-		Thread myTile;
+		Thread remeshThread;
 		bool isalive;
 		AutoResetEvent waitRemesh;
 
@@ -66,9 +66,9 @@ namespace TileEngine.TileMap
 		{
 			Stop();
 			// The worker finishes the tile it holds before the fields it uses are cleared.
-			if (myTile != null)
-				myTile.Join();
-			myTile = null;
+			if (remeshThread != null)
+				remeshThread.Join();
+			remeshThread = null;
 			renderer = null;
 			extractor = null;
 			Resources = null;
@@ -96,10 +96,10 @@ namespace TileEngine.TileMap
 			{
 				// The worker thread is started lazily and restarted whenever it is found not
 				// alive.
-				if (myTile == null || !myTile.IsAlive)
+				if (remeshThread == null || !remeshThread.IsAlive)
 				{
-					myTile = new Thread(Run);
-					myTile.Start();
+					remeshThread = new Thread(Run);
+					remeshThread.Start();
 					UnityEngine.Debug.Log("Started remesh thread");
 				}
 			}

@@ -260,21 +260,21 @@ namespace TileEngine.TileMap
 
 
         /// <summary>
-        ///     Performs an intersection test between a ray and the model. If the result is true, hitPos holds the normal
+        ///     Performs an intersection test between a ray and the model. If the result is true, normal holds the normal
         ///     of the face hit and length the distance to the hit voxel's surface.
         /// </summary>
-        internal bool Intersect(ref Ray ray, float distance, out float length, out Vector3 hitPos)
+        internal bool Intersect(ref Ray ray, float maxDistance, out float length, out Vector3 normal)
         {
             Vector3 found = Vector3.zero;
             float len = -1;
 
             float p0;
-            Vector3 p1 = ray.origin + ray.direction * distance;
-            if (!bounds.IntersectRay(ray, out p0) || (p0 > distance))
+            Vector3 p1 = ray.origin + ray.direction * maxDistance;
+            if (!bounds.IntersectRay(ray, out p0) || (p0 > maxDistance))
             {
                 length = -1;
 
-                hitPos = Vector3.zero;
+                normal = Vector3.zero;
                 return false;
             }
 
@@ -305,7 +305,7 @@ namespace TileEngine.TileMap
                 return 0;
             });
 
-            hitPos = found;
+            normal = found;
             length = len;
 
             return length != -1;
