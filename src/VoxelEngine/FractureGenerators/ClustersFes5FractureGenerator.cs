@@ -34,7 +34,7 @@ namespace VoxelEngine.FractureGenerators
 		int[] voxelGroupIds;
 		int dimx, dimy, dimz;
 
-		int groupAreaDxm1, groupAreaDxmDym1;
+		int yStride, zStride;
 
 		public ClustersFes5FractureGenerator(FracturedModelManager fracturedModelManager, int dx, int dy, int dz)
 		{
@@ -46,8 +46,8 @@ namespace VoxelEngine.FractureGenerators
 			this.dimz = dz + 2;
 
 			voxelGroupIds = new int[dimx * dimy * dimz];
-			groupAreaDxm1 = dimx;
-			groupAreaDxmDym1 = dimx * dimy;
+			yStride = dimx;
+			zStride = dimx * dimy;
 
 			groups = new Dictionary<int, int>();
 			indexToGroup = new Dictionary<int, Group>();
@@ -66,11 +66,11 @@ namespace VoxelEngine.FractureGenerators
 		int GetRawGroupId(int x, int y, int z)
 		{
 			// Index = (x+1) + (y+1)*dimx + (z+1)*dimx*dimy.
-			return voxelGroupIds[x + 1 + (y + 1) * groupAreaDxm1 + (z + 1) * groupAreaDxmDym1];
+			return voxelGroupIds[x + 1 + (y + 1) * yStride + (z + 1) * zStride];
 		}
 		void SetRawGroupId(int x, int y, int z, int id)
 		{
-			voxelGroupIds[x + 1 + (y + 1) * groupAreaDxm1 + (z + 1) * groupAreaDxmDym1] = id;
+			voxelGroupIds[x + 1 + (y + 1) * yStride + (z + 1) * zStride] = id;
 
 			IntRect bounds = indexToGroup[id].bounds;
 
@@ -115,17 +115,17 @@ namespace VoxelEngine.FractureGenerators
 
 						mingroup = int.MaxValue;
 
-						int right = GetRawGroupId(x - 1, y, z);
-						if (right > 0)
-							mingroup = right;
+						int left = GetRawGroupId(x - 1, y, z);
+						if (left > 0)
+							mingroup = left;
 
-						int up = GetRawGroupId(x, y, z - 1);
-						if (up > 0 && up < mingroup)
-							mingroup = up;
+						int back = GetRawGroupId(x, y, z - 1);
+						if (back > 0 && back < mingroup)
+							mingroup = back;
 
-						int forward = GetRawGroupId(x, y - 1, z);
-						if (forward > 0 && forward < mingroup)
-							mingroup = forward;
+						int below = GetRawGroupId(x, y - 1, z);
+						if (below > 0 && below < mingroup)
+							mingroup = below;
 
 						if (mingroup == int.MaxValue)
 						{
@@ -137,14 +137,14 @@ namespace VoxelEngine.FractureGenerators
 						else
 						{
 							// group isn't new
-							if (right > mingroup)
-								MakeSet(right, mingroup);
-							// mark merged with the "up" face if different
-							if (up > mingroup)
-								MakeSet(up, mingroup);
+							if (left > mingroup)
+								MakeSet(left, mingroup);
+							// mark merged with the "back" face if different
+							if (back > mingroup)
+								MakeSet(back, mingroup);
 
-							if (forward > mingroup)
-								MakeSet(forward, mingroup);
+							if (below > mingroup)
+								MakeSet(below, mingroup);
 						}
 
 						// neighboring group found, mark with that index
@@ -211,7 +211,7 @@ namespace VoxelEngine.FractureGenerators
 			ground = null;
 
 			// Only root groups map to themselves.
-			foreach (KeyValuePair<int, int> pair in groups.Where(rawsEqual))
+			foreach (KeyValuePair<int, int> pair in groups.Where(IsRoot))
 			{
 				Group group = indexToGroup[pair.Key];
 				if (group.touchesGround)
@@ -300,7 +300,7 @@ namespace VoxelEngine.FractureGenerators
 
 		#endregion
 
-		private static bool rawsEqual(KeyValuePair<int, int> obj)
+		private static bool IsRoot(KeyValuePair<int, int> obj)
 		{
 			return obj.Key == obj.Value;
 		}
