@@ -13,9 +13,9 @@ namespace VoxelEngine.Models
 	public partial class FracturedModelManager
 	{
 		public static bool Enabled=true;
-		private int defaultModelSize = 24;
-		private int defaultFracturedSize = 48;
-		private int defaultHeightSize = 24;
+		private int defaultSizeX = 24;
+		private int defaultSizeY = 48;
+		private int defaultSizeZ = 24;
 		
 		private GameObject[] pool;
 		private ArrayVoxelData voxelData;
@@ -37,9 +37,9 @@ namespace VoxelEngine.Models
 		public FracturedModelManager (Map map, Material material, int maxModels=500)
 		{
 			// Base sizes scale with resolution; e.g. scale 0.5 makes the 24x48x24 block 12x24x12.
-			this.defaultModelSize = (int)(this.defaultModelSize*EngineSettings.voxelResolutionScale);
-			this.defaultFracturedSize = (int)(this.defaultFracturedSize*EngineSettings.voxelResolutionScale);
-			this.defaultHeightSize = (int)(this.defaultHeightSize*EngineSettings.voxelResolutionScale);
+			this.defaultSizeX = (int)(this.defaultSizeX*EngineSettings.voxelResolutionScale);
+			this.defaultSizeY = (int)(this.defaultSizeY*EngineSettings.voxelResolutionScale);
+			this.defaultSizeZ = (int)(this.defaultSizeZ*EngineSettings.voxelResolutionScale);
 
 			// Cell volumes and masses scale by the cube of resolution.
 			volumeScale = EngineSettings.voxelResolutionScale*EngineSettings.voxelResolutionScale*EngineSettings.voxelResolutionScale;
@@ -50,18 +50,18 @@ namespace VoxelEngine.Models
 			fractureGenerators = new Dictionary<string, IFractureGenerator>(StringComparer.OrdinalIgnoreCase);
 			smallerFractureGenerators = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			largerFractureGenerators = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			extractor = new GreedySurfaceExtractor(defaultModelSize, defaultFracturedSize, defaultHeightSize);
-			director = new FractureDirector(this, defaultModelSize, defaultFracturedSize, defaultHeightSize);
-			voxelData = new ArrayVoxelData(defaultModelSize, defaultFracturedSize, defaultHeightSize);
-			clusters = new ClustersFes5FractureGenerator(this, defaultModelSize, defaultFracturedSize, defaultHeightSize);
+			extractor = new GreedySurfaceExtractor(defaultSizeX, defaultSizeY, defaultSizeZ);
+			director = new FractureDirector(this, defaultSizeX, defaultSizeY, defaultSizeZ);
+			voxelData = new ArrayVoxelData(defaultSizeX, defaultSizeY, defaultSizeZ);
+			clusters = new ClustersFes5FractureGenerator(this, defaultSizeX, defaultSizeY, defaultSizeZ);
 			buffer = new SimpleRenderBuffer(false, true);
-			RegisterFracturer("Smallwood", new SmallWoodFracturer (defaultModelSize, defaultFracturedSize, defaultHeightSize, 40*volumeScale));
+			RegisterFracturer("Smallwood", new SmallWoodFracturer (defaultSizeX, defaultSizeY, defaultSizeZ, 40*volumeScale));
 			// Chain links: a smaller or larger request follows these names; a missing link maps to
 			// the name itself.
-			RegisterFracturer("Woddden Chest", new WoodFracturer (defaultModelSize, defaultFracturedSize, defaultHeightSize, 400*volumeScale), "Smallwood");
-			RegisterFracturer("Stoned", new StoneFracturer (defaultModelSize, defaultFracturedSize, defaultHeightSize, 50*volumeScale), null, "Stoneder");
-			RegisterFracturer("Stoneder", new StoneFracturer (defaultModelSize, defaultFracturedSize, defaultHeightSize, 1600*volumeScale), "Stoned", "Stonedest");
-			RegisterFracturer("Stonedest", new StoneFracturer (defaultModelSize, defaultFracturedSize, defaultHeightSize, 4000*volumeScale), "Stoneder");
+			RegisterFracturer("Woddden Chest", new WoodFracturer (defaultSizeX, defaultSizeY, defaultSizeZ, 400*volumeScale), "Smallwood");
+			RegisterFracturer("Stoned", new StoneFracturer (defaultSizeX, defaultSizeY, defaultSizeZ, 50*volumeScale), null, "Stoneder");
+			RegisterFracturer("Stoneder", new StoneFracturer (defaultSizeX, defaultSizeY, defaultSizeZ, 1600*volumeScale), "Stoned", "Stonedest");
+			RegisterFracturer("Stonedest", new StoneFracturer (defaultSizeX, defaultSizeY, defaultSizeZ, 4000*volumeScale), "Stoneder");
 			ExpandPool(0);
 		}
 
@@ -254,10 +254,10 @@ namespace VoxelEngine.Models
 			return frac;
 		}
 
-		internal GameObject CreateFracturedModel(Vector3 loc, Exploder fd, float scale)
+		internal GameObject CreateFracturedModel(Vector3 loc, Exploder exploder, float scale)
 		{
 			buffer.SetScale(scale);
-			extractor.ExtractSurface(buffer, fd, true, null);
+			extractor.ExtractSurface(buffer, exploder, true, null);
 			// Nothing is visible, so no pooled object is used.
 			if (buffer.FaceCount == 0)
 				return null;
@@ -293,12 +293,12 @@ namespace VoxelEngine.Models
 					mc.enabled = false;
 				if (bc == null)
 					bc = go.AddComponent<BoxCollider>();
-				bc.size = new Vector3(fd.bounds.x2-fd.bounds.x1+1, fd.bounds.y2-fd.bounds.y1+1, fd.bounds.z2-fd.bounds.z1+1)*scale;
+				bc.size = new Vector3(exploder.bounds.x2-exploder.bounds.x1+1, exploder.bounds.y2-exploder.bounds.y1+1, exploder.bounds.z2-exploder.bounds.z1+1)*scale;
 				bc.enabled = true;
 			}
 			// Dividing by volumeScale keeps mass the same at any resolution.
-			rb.mass = fd.GetBondCount()*fd.GetFractureGenerator().MassPerVolume/volumeScale;
-			rb.drag = fd.GetFractureGenerator().Drag;
+			rb.mass = exploder.GetBondCount()*exploder.GetFractureGenerator().MassPerVolume/volumeScale;
+			rb.drag = exploder.GetFractureGenerator().Drag;
 
 			// Throws if the pool is empty (max models 0).
 			currentPoolIndex = (currentPoolIndex+1)%pool.Length;

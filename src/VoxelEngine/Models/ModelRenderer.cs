@@ -60,18 +60,18 @@ namespace VoxelEngine.Models
         /// Parents the tag's transform to a deep child. If either the tag or the child is missing,
         /// it logs and leaves the hierarchy as it was.
         /// </summary>
-        static void tie(VoxelModel model, string name1, string name2)
+        static void tie(VoxelModel model, string tagName, string childName)
         {
-            var item = model.GetTag(name1);
+            var item = model.GetTag(tagName);
             if (item == null)
             {
-                Debug.Log("Item not found: "+name1);
+                Debug.Log("Item not found: "+tagName);
                 return;
             }
 
-            var hand = model.model.transform.FindChildDeep(name2);
+            var hand = model.model.transform.FindChildDeep(childName);
             if (hand != null) item.parent = hand;
-            else Debug.Log("Hand not found: "+name2);
+            else Debug.Log("Hand not found: "+childName);
 
         }
 
@@ -91,7 +91,7 @@ namespace VoxelEngine.Models
             // out with UpdateMesh before the next part is extracted.
             GreedySurfaceExtractor extractor = new GreedySurfaceExtractor(asset.dx, asset.dy, asset.dz);
 
-            GameObject mesh;
+            GameObject partObject;
             List<VoxelModelPart> parts = new List<VoxelModelPart>();
 
             var parent = new GameObject(asset.name);
@@ -99,16 +99,16 @@ namespace VoxelEngine.Models
             result.SetModel(parent);
 
             // Part names are compared in lower case, so "Neck" and "neck" both match.
-            var baseAsset = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "neck");
-            var legBase = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "torso_base");
-            var torsoBase = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "l_arm_base");
-            result.forward = torsoBase == null ? Vector3.forward : torsoBase.centerOffset;
-            result.up = legBase == null ? Vector3.up : legBase.centerOffset;
+            var neckPart = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "neck");
+            var torsoBasePart = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "torso_base");
+            var leftArmBasePart = asset.parts?.FirstOrDefault(a => a.name.ToLower() == "l_arm_base");
+            result.forward = leftArmBasePart == null ? Vector3.forward : leftArmBasePart.centerOffset;
+            result.up = torsoBasePart == null ? Vector3.up : torsoBasePart.centerOffset;
 
             // Every part is placed relative to this centre: the middle of the neck part's bounds,
             // or if there is no neck part, the middle of the asset in x and z with y at 0.
-            var realcenter = baseAsset == null ? new Vector3(asset.dx, 0, asset.dz) * 0.5f :
-                new Vector3((baseAsset.bounds.x1 + baseAsset.bounds.x2) * 0.5f, (baseAsset.bounds.y1 + baseAsset.bounds.y2) * 0.5f, (baseAsset.bounds.z1 + baseAsset.bounds.z2) * 0.5f);
+            var realcenter = neckPart == null ? new Vector3(asset.dx, 0, asset.dz) * 0.5f :
+                new Vector3((neckPart.bounds.x1 + neckPart.bounds.x2) * 0.5f, (neckPart.bounds.y1 + neckPart.bounds.y2) * 0.5f, (neckPart.bounds.z1 + neckPart.bounds.z2) * 0.5f);
 
             if (animationController != null)
             {
@@ -116,25 +116,25 @@ namespace VoxelEngine.Models
                 result.animator.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>(animationController);
             }
 
-            var temparts = asset.parts;
+            var assetParts = asset.parts;
             // An asset with no parts is treated as a single part covering the whole asset's
             // bounds.
-            if (temparts == null || temparts.Length == 0)
-                temparts = new[] { new VoxelAssetPart { bounds = asset.bounds, centerOffset = Vector3.zero, name = asset.name } };
+            if (assetParts == null || assetParts.Length == 0)
+                assetParts = new[] { new VoxelAssetPart { bounds = asset.bounds, centerOffset = Vector3.zero, name = asset.name } };
             var children = new List<GameObject>();
-            for (int i = 0; i < temparts.Length; i++)
+            for (int i = 0; i < assetParts.Length; i++)
             {
-                VoxelAssetPart p = temparts[i];
+                VoxelAssetPart p = assetParts[i];
 
                 var partcenter = new Vector3((p.bounds.x2 + p.bounds.x1), (p.bounds.y1 + p.bounds.y2), (p.bounds.z1 + p.bounds.z2)) * 0.5f;
                 if (i == 0)
                     parent.name = p.name;
 
-                mesh = new GameObject(p.name);
-                mesh.transform.parent = parent.transform;
-                mesh.transform.localPosition = -realcenter + partcenter + p.centerOffset;
+                partObject = new GameObject(p.name);
+                partObject.transform.parent = parent.transform;
+                partObject.transform.localPosition = -realcenter + partcenter + p.centerOffset;
 
-                children.Add(mesh);
+                children.Add(partObject);
                 if (!p.name.StartsWith("$"))
                 {
                     var data = asset.ToVoxelData(p, true, false);
@@ -145,19 +145,19 @@ namespace VoxelEngine.Models
                     Mesh m = new Mesh();
                     buffer.UpdateMesh(m);
 
-                    var mf = mesh.AddComponent<MeshFilter>();
+                    var mf = partObject.AddComponent<MeshFilter>();
                     mf.sharedMesh = m;
 
-                    var mc = mesh.AddComponent<MeshRenderer>();
-                    mc.sharedMaterial = material;
+                    var mr = partObject.AddComponent<MeshRenderer>();
+                    mr.sharedMaterial = material;
                     // Center is read only after extraction, so it is the centre the buffer used
                     // for this part.
-                    parts.Add(new VoxelModelPart { transform = mesh.transform, voxeldata = data, center = buffer.Center });
+                    parts.Add(new VoxelModelPart { transform = partObject.transform, voxeldata = data, center = buffer.Center });
                 }
                 else
                 {
                     // This is a tag
-                    result.AddTag(p.name.Substring(1), mesh.transform);
+                    result.AddTag(p.name.Substring(1), partObject.transform);
                 }
             }
 
