@@ -9,7 +9,7 @@ namespace VoxelEngine.Threading
     public abstract class SyncedThread
     {
         private Thread th;
-        private AutoResetEvent reset;
+        private AutoResetEvent doneEvent;
         private AutoResetEvent startEvent;
         private Exception ex;
         private bool keepAlive;
@@ -17,27 +17,27 @@ namespace VoxelEngine.Threading
         public SyncedThread()
         {
             startEvent = new AutoResetEvent(false);
-            reset = new AutoResetEvent(false);
+            doneEvent = new AutoResetEvent(false);
             keepAlive = true;
             th = new Thread(ThreadMain);
             th.Start();
         }
         public bool IsWorking { get { return m_isWorking; } }
-        private void ExecutionFinished(bool m_isWorking) { this.m_isWorking = m_isWorking; }
+        private void SetWorking(bool isWorking) { m_isWorking = isWorking; }
         public void StartWork()
         {
             // IsWorking is set before the signal, so it reads true until the worker's finally
             // block clears it.
-            ExecutionFinished(true);
+            SetWorking(true);
             OnWorkStart();
-            reset.Reset();
+            doneEvent.Reset();
             startEvent.Set();
         }
         public void FinishWork()
         {
             // Blocks until the worker signals. An exception thrown by DoWork is rethrown here on
             // the caller's thread, and OnWorkDone is then skipped.
-            reset.WaitOne();
+            doneEvent.WaitOne();
             if (ex != null)
                 throw ex;
             OnWorkDone();
@@ -74,8 +74,8 @@ namespace VoxelEngine.Threading
                 }
                 finally
                 {
-                    ExecutionFinished(false);
-                    reset.Set();
+                    SetWorking(false);
+                    doneEvent.Set();
                 }
             }
         }
