@@ -28,9 +28,9 @@ namespace VoxelEngine {
 		/// <param name="x"></param>
 		/// <param name="y"></param>
 		/// <param name="z"></param>
-		/// <param name="TilePart">Direction</param>
+		/// <param name="part">Direction</param>
 		/// <returns></returns>
-		bool CanMove( int x, int y, int z, TilePart TilePart );
+		bool CanMove( int x, int y, int z, TilePart part );
 
 		/// <summary>
 		/// Converts a <see cref="VoxelModification"/> to a <see cref="VEParticleSystem"/>

@@ -107,16 +107,16 @@ namespace TileEngine.Batching
                 {
                     for (int vx = x1; vx <= x2; vx++)
                     {
-                        for (int vxy = map.Dy - 1; vxy >= 0; vxy--)
+                        for (int layer = map.Dy - 1; layer >= 0; layer--)
                         {
-                            cell = map[vx, vxy, vz];
+                            cell = map[vx, layer, vz];
                             if (cell.TileCount > 0)
                             {
-                                // Walks backwards so RemoveTile(z) does not shift tiles still to
+                                // Walks backwards so RemoveTile(i) does not shift tiles still to
                                 // be visited.
-                                for (int z = cell.TileCount - 1; z >= 0; z--)
+                                for (int i = cell.TileCount - 1; i >= 0; i--)
                                 {
-                                    t = cell[z];
+                                    t = cell[i];
                                     if (t.visibleLayer == vy)
                                     {
                                         if ((t.flags & TileFlags.Destroyed) != 0)
@@ -125,7 +125,7 @@ namespace TileEngine.Batching
                                             // add nothing to the mesh.
                                             map.CallTileDestroyed(t);
                                             t.UpdateCollider(); // Update collider to remove gameobject
-                                            cell.RemoveTile(z);
+                                            cell.RemoveTile(i);
                                             t.Destroy();
                                             continue;
                                         }
@@ -139,8 +139,7 @@ namespace TileEngine.Batching
                                                 // collected separately unless ignorePhysics is set.
                                                 if (!ChunkManager.usePhysicsObjects || !t.resource.asset.physicsObject)
                                                 {
-                                                    CombineInstance combine = new CombineInstance { mesh = tilemesh };
-                                                    meshes.Add(combine);
+                                                    meshes.Add(new CombineInstance { mesh = tilemesh });
                                                 }
                                                 if (ChunkManager.usePhysicsObjects && !t.resource.asset.ignorePhysics)
                                                 {

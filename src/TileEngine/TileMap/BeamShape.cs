@@ -11,7 +11,7 @@ namespace TileEngine.TileMap
 		
 		float distance;
 		float radius;
-		Vector3 bounds2;
+		Vector3 boundsPadding;
 		
 		public BeamShape(Ray ray, float distance, float radius)
 		{
@@ -20,24 +20,24 @@ namespace TileEngine.TileMap
 			this.radius = radius;
 			// Padding added to cell bounds so cells within radius of the ray line count as
 			// touched.
-			this.bounds2 = new Vector3(radius, radius, radius) * 2;
+			this.boundsPadding = new Vector3(radius, radius, radius) * 2;
 			
 			Vector3 start = ray.origin;
 			Vector3 end = ray.origin + ray.direction * distance;
 			
 			// Pads the box by radius on each side, so the whole beam fits in the bounds.
-			float verybiglength = radius * 2.0f;
+			float padding = radius * 2.0f;
 			
 			Vector3 center = (start + end) * 0.5f;
 			
-			Vector3 size = new Vector3(Mathf.Abs(start.x - end.x) + verybiglength, Mathf.Abs(start.y - end.y) + verybiglength, Mathf.Abs(start.z - end.z) + verybiglength);
+			Vector3 size = new Vector3(Mathf.Abs(start.x - end.x) + padding, Mathf.Abs(start.y - end.y) + padding, Mathf.Abs(start.z - end.z) + padding);
 			this.bounds = new Bounds(center, size);
 		}
 		
 		sealed public override bool Intersects (Bounds bounds)
 		{
 			// bounds is a struct copy, so growing it leaves the caller's value alone.
-			bounds.size += bounds2;
+			bounds.size += boundsPadding;
 			
 			float dist;
 			
@@ -48,8 +48,7 @@ namespace TileEngine.TileMap
 		{
 			// Cross product length equals the distance from the ray line, given a unit direction.
 			// The test runs along the whole line, so Intersects does the limiting by length.
-			float product = Vector3.Cross (ray.direction, point - ray.origin).magnitude;			
-			return product <= radius;
+			return Vector3.Cross (ray.direction, point - ray.origin).magnitude <= radius;
 		}
 	}
 }

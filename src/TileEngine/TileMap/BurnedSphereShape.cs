@@ -29,7 +29,7 @@ namespace TileEngine.TileMap
 			Color32 basecol = HelperFunctions.IntToColor(basecolor);
 			// Lerp towards the base colour: full black blend at the centre with amount 1, fading
 			// to the base colour at the edge.
-			Color32 newcol = Color32.Lerp(HelperFunctions.IntToColor(color), basecol, (1.0f - amount) + multipl * 1.0f * amount);
+			Color32 newcol = Color32.Lerp(HelperFunctions.IntToColor(color), basecol, (1.0f - amount) + multipl * amount);
 
 			// Near-black results are rejected and the original colour is kept.
 			if(newcol.r <= 20 && newcol.g <= 20 && newcol.b <= 20)

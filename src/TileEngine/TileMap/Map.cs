@@ -79,8 +79,7 @@ namespace TileEngine.TileMap
                         if (y > 1)
 							ydecal += 2 * (y - 1);
 
-						MapCell cell = new MapCell(this, new Vector3(x, ydecal, z), new IntVector3(x,y,z));
-						map[x + z * dx + y * dx * dz] = cell;
+						map[x + z * dx + y * dx * dz] = new MapCell(this, new Vector3(x, ydecal, z), new IntVector3(x,y,z));
 					}
 				}
 			}
@@ -267,7 +266,7 @@ namespace TileEngine.TileMap
 			return outDist != -1;
 		}
 
-		private int IntersectRay(int x, int y, int z, ref Ray ray, float maxDistance, out float distance, out Vector3 normal, bool ignoreInvisible)
+		private int IntersectRay(int x, int y, int z, ref Ray ray, float maxDistance, out float distance, out Vector3 normal, bool ignoreProps)
 		{
 			MapCell mapCell = this[x, y / 2, z];
 			if (mapCell == null)
@@ -277,13 +276,13 @@ namespace TileEngine.TileMap
 				return 0;
 			}
 
-			if (mapCell.IntersectRay(ref ray, maxDistance, out distance, out normal, ignoreInvisible))
+			if (mapCell.IntersectRay(ref ray, maxDistance, out distance, out normal, ignoreProps))
 			{
 				return 1;
 			}
 
 			mapCell = this[x, y / 2 + 1, z];
-			if (mapCell != null && mapCell.IntersectRay(ref ray, maxDistance, out distance, out normal, ignoreInvisible))
+			if (mapCell != null && mapCell.IntersectRay(ref ray, maxDistance, out distance, out normal, ignoreProps))
 			{
 				return 1;
 			}
@@ -316,14 +315,14 @@ namespace TileEngine.TileMap
 			return CanMove(cell.mapposition.x, cell.mapposition.y, cell.mapposition.z, part);
 		}
 		//the each of the following functions does the same, but for each possible position of the tile
-		public bool CanMove(int x, int y, int z, TilePart TilePart)
+		public bool CanMove(int x, int y, int z, TilePart part)
 		{
-			if (!CanMoveInCell(x, y, z, TilePart))
+			if (!CanMoveInCell(x, y, z, part))
 				return false;
 
 			// A move through a side needs that side open here and the facing side plus centre open
 			// in the neighbour; e.g. North needs South|Center at z+1.
-			switch (TilePart)
+			switch (part)
 			{
 				case TilePart.North: return CanMoveInCell(x, y, z + 1, TilePart.South | TilePart.Center);
 				case TilePart.South: return CanMoveInCell(x, y, z - 1, TilePart.North | TilePart.Center);

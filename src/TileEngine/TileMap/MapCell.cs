@@ -64,20 +64,20 @@ namespace TileEngine.TileMap
 		/// </summary>
 		public Tile AddTile(VoxelResource resource, Vector3? offset = null, bool blocking = true)
 		{
-			Tile q = new Tile(this);
-			q.sharedResource = resource;
-			q.resource = resource;
+			Tile tile = new Tile(this);
+			tile.sharedResource = resource;
+			tile.resource = resource;
 			if (offset != null)
-				q.tileOffset = (Vector3)offset;
-			if (!blocking || q.sharedResource.asset.physicsObject || q.sharedResource.asset.ignorePhysics)
-				q.flags |= TileFlags.IgnoreBlockingInfo;
-			q.UpdateBounds();
+				tile.tileOffset = (Vector3)offset;
+			if (!blocking || tile.sharedResource.asset.physicsObject || tile.sharedResource.asset.ignorePhysics)
+				tile.flags |= TileFlags.IgnoreBlockingInfo;
+			tile.UpdateBounds();
 			// The array grows by one on every add, so adding tiles one by one costs a copy each
 			// time.
 			Array.Resize<Tile>(ref tiles, tiles.Length + 1);
-			tiles[tiles.Length - 1] = q;
-			UpdateBlocking(q);
-			return q;
+			tiles[tiles.Length - 1] = tile;
+			UpdateBlocking(tile);
+			return tile;
 		}
 
 		/// <summary>
@@ -107,16 +107,16 @@ namespace TileEngine.TileMap
 		//performs an action on each tile in the cell that will be intersected by a shape
 		public void DoActionOnShape(VoxelModification shape, Action<Tile, IntRect> action)
 		{
-			foreach (Tile q in tiles)
+			foreach (Tile tile in tiles)
 			{
-				if (shape.Intersects(q.bounds))
+				if (shape.Intersects(tile.bounds))
 				{
-					VoxelData data = q.resource.voxelData ?? q.sharedResource.voxelData;
-					IntRect intersected = q.WorldToVoxelBounds(ref shape.bounds);
+					VoxelData data = tile.resource.voxelData ?? tile.sharedResource.voxelData;
+					IntRect intersected = tile.WorldToVoxelBounds(ref shape.bounds);
 					intersected.Clip(data.bounds);
 					// Intersections with no extent on x or z are dropped; y is not checked.
 					if (intersected.Dx > 0 && intersected.Dz > 0)
-						action(q, intersected);
+						action(tile, intersected);
 				}
 			}
 		}
@@ -130,9 +130,9 @@ namespace TileEngine.TileMap
 		//applies the modification to each tile in the cell that intersects the shape
 		public void AddModification(VoxelModification shape)
 		{
-			DoActionOnShape(shape, (q, b) =>
+			DoActionOnShape(shape, (tile, bounds) =>
 			{
-				q.AddModification(shape);
+				tile.AddModification(shape);
 			});
 		}
 
@@ -183,14 +183,14 @@ namespace TileEngine.TileMap
 		//remove a tile from the cell
 		public void RemoveTile(int iTile)
 		{
-			Tile d = tiles[iTile];
+			Tile removed = tiles[iTile];
 			// Later tiles shift down one place, so indices above iTile drop by one after removal.
 			for (int i = iTile; i < tiles.Length - 1; ++i)
 				tiles[i] = tiles[i + 1];
 			Array.Resize<Tile>(ref tiles, tiles.Length - 1);
 			// Removing a physics object while physics objects are in use does not mark the cell
 			// for rebatching.
-			if (!ChunkManager.usePhysicsObjects || !d.sharedResource.asset.physicsObject)
+			if (!ChunkManager.usePhysicsObjects || !removed.sharedResource.asset.physicsObject)
 				dirty = true;
 		}
 

@@ -53,7 +53,7 @@ namespace TileEngine.TileMap
 			foreach (KeyValuePair<int,int> pair in storage)
 			{
 				int key = pair.Key;
-				// Unpacks the GetHashCode key: z from bit 20, y from bits 10 to 19, x from bits 0
+				// Unpacks the GetKey key: z from bit 20, y from bits 10 to 19, x from bits 0
 				// to 9.
 				int z = key >> 20;
 				int y = (key >> 10) % 1024;
@@ -65,13 +65,13 @@ namespace TileEngine.TileMap
 		public int GetColor(int x, int y, int z)
 		{
 			int color;
-			if (storage.TryGetValue(GetHashCode(x, y, z), out color))
+			if (storage.TryGetValue(GetKey(x, y, z), out color))
 				return color;
 			// 0 stands for a voxel with no stored colour.
 			return 0;
 		}
 
-		int GetHashCode(int x, int y, int z)
+		int GetKey(int x, int y, int z)
 		{
 			return x + (y << 10) + (z << 20);
 		}
@@ -83,7 +83,7 @@ namespace TileEngine.TileMap
 			int hash;
 			bounds.ForEach((x, y, z) =>
 			{
-				hash = GetHashCode(x, y, z);
+				hash = GetKey(x, y, z);
 				pt = tile.VoxelToWorld(x, y, z);
 				if (modification.HitTest(ref pt) && data.GetData(x, y, z) != 0)
 					storage[hash] = modification.GetColor(ref pt, data.GetData(x, y, z));
@@ -98,7 +98,7 @@ namespace TileEngine.TileMap
 			if(bounds.Dx * bounds.Dy * bounds.Dz < storage.Count)
 				bounds.ForEach((x, y, z) =>
 				{
-					int hash = GetHashCode(x, y, z);
+					int hash = GetKey(x, y, z);
 					pt = tile.VoxelToWorld(x, y, z);
 					if (modification.HitTest(ref pt))
 						storage.Remove(hash);
