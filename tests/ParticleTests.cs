@@ -61,7 +61,7 @@ namespace Tests
 
         static Mesh[] WorkerMeshes(VEParticleSystem system)
         {
-            var workers = (object[])typeof(VEParticleSystem).GetField("_koWorkers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+            var workers = (object[])typeof(VEParticleSystem).GetField("_workers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
             return workers.Select(w => (Mesh)w.GetType().GetField("mesh", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w)).ToArray();
         }
 

@@ -25,22 +25,22 @@ namespace TileEngine.Particles
 
 	    public bool IsBusy
 	    {
-	        get { return _koWorkers != null && _koWorkers.Any(w => w.IsWorking); }
+	        get { return _workers != null && _workers.Any(w => w.IsWorking); }
 	    }
 
 		public void Disable()
 		{
 			// With workers null, Add hands callers a dummy particle instead of queueing.
 			_maxParticles = 1;
-			if (_koWorkers != null)
+			if (_workers != null)
 				Stop();
-			_koWorkers = null;
+			_workers = null;
 		}
 		
 		public void Initialize(Map map, int maxParticles)
 		{
 			_maxParticles = maxParticles;
-			if (_koWorkers != null)
+			if (_workers != null)
 				Stop();
 			CreateWorkers(map, maxParticles);
 		}
@@ -51,29 +51,29 @@ namespace TileEngine.Particles
 		
 		public void Add(AddParticleHandler action)
 		{
-			if (_koWorkers == null)
+			if (_workers == null)
 			{
 				// Keeps callers working while disabled; the dummy is never drawn.
 				action(ref _dummyParticle);
 				return;
 			}
 			
-			_koWorkers[_currentWorker].EmitParticle(action);
+			_workers[_currentWorker].EmitParticle(action);
 			
-			_currentWorker = (_currentWorker + 1) % _koWorkers.Length;
+			_currentWorker = (_currentWorker + 1) % _workers.Length;
 		}
 		
 		private void CreateWorkers(Map map, int maxParticles)
 		{
 			_maxParticles = maxParticles;
-			int processorCount = Mathf.Min(4, Mathf.Max(1, SystemInfo.processorCount - 2));
+			int workerCount = Mathf.Min(4, Mathf.Max(1, SystemInfo.processorCount - 2));
 			// Each worker gets an equal share; the remainder of the division is dropped.
-			int splits = maxParticles / processorCount;
+			int particlesPerWorker = maxParticles / workerCount;
             
-			_koWorkers = new ParticleSystemHandler[processorCount];
-			for (int i = 0; i < _koWorkers.Length; i++)
+			_workers = new ParticleSystemHandler[workerCount];
+			for (int i = 0; i < _workers.Length; i++)
 			{
-				_koWorkers[i] = new ParticleSystemHandler(map, splits);
+				_workers[i] = new ParticleSystemHandler(map, particlesPerWorker);
 			}
 		}
 		
@@ -82,7 +82,7 @@ namespace TileEngine.Particles
 			// Lets any update in flight complete before workers stop.
 			FinishUpdate();
 			
-			foreach (var t in _koWorkers)
+			foreach (var t in _workers)
 			{
 				t.Stop();
 			}
@@ -90,7 +90,7 @@ namespace TileEngine.Particles
 		
 		public void StartUpdate()
 		{
-			if (_koWorkers == null)
+			if (_workers == null)
 				return;
 			
 			if (_inUpdate)
@@ -98,7 +98,7 @@ namespace TileEngine.Particles
 			
 			_inUpdate = true;
 			
-			foreach (var t in _koWorkers)
+			foreach (var t in _workers)
 			{
 				t.StartWork();
 			}
@@ -112,12 +112,12 @@ namespace TileEngine.Particles
 			_inUpdate = false;
 			_liveSplatterCount = 0;
 			
-			foreach (var t in _koWorkers)
+			foreach (var t in _workers)
 			{
 				t.FinishWork();
                 _liveSplatterCount += t.liveSplatterCount;
 			}
-			foreach (var t in _koWorkers)
+			foreach (var t in _workers)
 			{
 			    // Empty meshes are skipped rather than drawn.
 			    if (t.mesh.vertexCount <= 0) continue;
@@ -127,7 +127,7 @@ namespace TileEngine.Particles
 
 		private Particle _dummyParticle;
 		private Material _material;
-		private ParticleSystemHandler[] _koWorkers;
+		private ParticleSystemHandler[] _workers;
 		private int _currentWorker;
 		private int _maxParticles;
 		private bool _inUpdate;

@@ -12,7 +12,7 @@ namespace TileEngine.Pathfinding
     public class PathField
     {
         int[] _field;
-        int[] _direction;
+        int[] _parent;
         int _x;
         int _y;
         int _z;
@@ -24,7 +24,7 @@ namespace TileEngine.Pathfinding
         int[] _openList;
         int[] _openList2;
         int _openCount;
-        int _sqrDy;
+        int _sliceSize;
         int _max;
 
         public Vector3 FieldOffset;
@@ -52,7 +52,7 @@ namespace TileEngine.Pathfinding
 
             // Sized for the full cube; after clipping only a smaller part is used.
             _field = new int[_dx * _dy * _dz];
-            _direction = new int[_dx * _dy * _dz];
+            _parent = new int[_dx * _dy * _dz];
             _openList = new int[_dx * _dy * _dz];
             _openList2 = new int[_dx * _dy * _dz];
             Calculate(cell);
@@ -85,7 +85,7 @@ namespace TileEngine.Pathfinding
         /// </summary>
         public int this[int x, int y, int z]
         {
-            get { return _field[x + y * _dx + z * _sqrDy]; }
+            get { return _field[x + y * _dx + z * _sliceSize]; }
         }
 
         public void Dispose()
@@ -107,9 +107,9 @@ namespace TileEngine.Pathfinding
 
         void Calculate(MapCell cell)
         {
-            for (int i = 0; i < _direction.Length; i++)
+            for (int i = 0; i < _parent.Length; i++)
             {
-                _direction[i] = -1;
+                _parent[i] = -1;
             }
 
             // Recomputed each time, since clipping for a previous cell shrank them.
@@ -149,8 +149,8 @@ namespace TileEngine.Pathfinding
                 _dz = _map.Dz - _z;
             }
 
-            // Cells per horizontal slice; a code is x + y*_dx + z*_sqrDy.
-            _sqrDy = _dx * _dy;
+            // Cells per horizontal slice; a code is x + y*_dx + z*_sliceSize.
+            _sliceSize = _dx * _dy;
 
             FieldOffset = new Vector3(_x, _y, _z);
 
@@ -182,8 +182,8 @@ namespace TileEngine.Pathfinding
                 // decode position and value
                 int code = _openList2[i];
 
-                int pz = code / _sqrDy;
-                int py = (code % _sqrDy) / _dx;
+                int pz = code / _sliceSize;
+                int py = (code % _sliceSize) / _dx;
                 int px = code % _dx;
                 int realx = px + _x;
                 int realy = py + _y;
@@ -193,11 +193,11 @@ namespace TileEngine.Pathfinding
 
                 if (_customPenalty != null)
                 {
-                    int res = _customPenalty(_map[realx, realy, realz]);
-                    value += res;
+                    int penalty = _customPenalty(_map[realx, realy, realz]);
+                    value += penalty;
                     // Diagonal moves pay one and a half times the penalty, matching 150 against
                     // 100.
-                    diagvalue += res * 3 / 2;
+                    diagvalue += penalty * 3 / 2;
                 }
 
                 bool north = _map.CanMove(realx, realy, realz, TilePart.North);
@@ -243,7 +243,7 @@ namespace TileEngine.Pathfinding
             if (px >= _dx || py >= _dy || pz >= _dz)
                 return;
 
-            int code = px + py * _dx + pz * _sqrDy;
+            int code = px + py * _dx + pz * _sliceSize;
             // Keeps an existing cheaper or equal value; only reached cells count, since 0 means
             // unset.
             if (_field[code] <= value && _field[code] != 0)
@@ -261,7 +261,7 @@ namespace TileEngine.Pathfinding
             }
 
             _field[code] = value;
-            _direction[code] = parentCode;
+            _parent[code] = parentCode;
         }
 
         public MapCell[] GetPathTo(MapCell cell)
@@ -278,21 +278,20 @@ namespace TileEngine.Pathfinding
             if (px < 0 || py < 0 || pz < 0 || px >= _dx || py >= _dy || pz >= _dz)
                 return null;
 
-            int val = this[px, py, pz];
-            if (val == 0)
+            if (this[px, py, pz] == 0)
                 return null;
 
-            int code = px + py * _dx + pz * _sqrDy;
+            int code = px + py * _dx + pz * _sliceSize;
             int i = 0;
             // Caps the walk at ten times Distance in case the parent links loop.
             while (i < (Distance * 10))
             {
-                pz = code / _sqrDy;
-                py = (code % _sqrDy) / _dx;
+                pz = code / _sliceSize;
+                py = (code % _sliceSize) / _dx;
                 px = code % _dx;
                 list.Add(_map[px + _x, py + _y, pz + _z]);
                 i++;
-                code = _direction[code];
+                code = _parent[code];
                 if (code == -1)
                     break;
             }
@@ -324,13 +323,13 @@ namespace TileEngine.Pathfinding
             if (px < 0 || py < 0 || pz < 0 || px >= _dx || py >= _dy || pz >= _dz)
                 return null;
 
-            int code = px + py * _dx + pz * _sqrDy;
-            int newcode = _direction[code];
+            int code = px + py * _dx + pz * _sliceSize;
+            int newcode = _parent[code];
             if (newcode == -1)
                 return null;
 
-            pz = newcode / _sqrDy;
-            py = (newcode % _sqrDy) / _dx;
+            pz = newcode / _sliceSize;
+            py = (newcode % _sliceSize) / _dx;
             px = newcode % _dx;
 
             return _map[(px + _x), (py + _y), (pz + _z)];
@@ -338,7 +337,7 @@ namespace TileEngine.Pathfinding
 
         int GetCode(int px, int py, int pz)
         {
-            return px + py * _dx + pz * _sqrDy;
+            return px + py * _dx + pz * _sliceSize;
         }
 
         /// <summary>
