@@ -14,9 +14,9 @@ namespace TileEngine.Generators
         private TemplateResourceManager templateResources;
 
         private VoxelResource[] scenery;
-        private VoxelResource[] walls_4;
-        private VoxelResource[] walls_2;
-        private VoxelResource[] walls_1;
+        private VoxelResource[] furnaces;
+        private VoxelResource[] chimneys;
+        private VoxelResource[] furnaceTops;
         private Map map;
 
         private RandomOutdoorMap(VoxelResourceManager resources, TemplateResourceManager templates)
@@ -32,7 +32,7 @@ namespace TileEngine.Generators
 
             // The wall arrays share the order North, South, East, West, so one index gives a
             // furnace and chimney with matching facings.
-            walls_4 = new VoxelResource[]
+            furnaces = new VoxelResource[]
             {
                 resources.GetResource("bricks_furnace_1", TileFacing.North, TileMirror.None, true, TileFacing.North, 1.4f),
                 resources.GetResource("bricks_furnace_1", TileFacing.South, TileMirror.None, true, TileFacing.North, 1.4f),
@@ -40,14 +40,14 @@ namespace TileEngine.Generators
                 resources.GetResource("bricks_furnace_1", TileFacing.West, TileMirror.None, true, TileFacing.North, 1.4f),
             };
 
-            walls_2 = new VoxelResource[]
+            chimneys = new VoxelResource[]
             {
                 resources.GetResource("bricks_chimney_1", TileFacing.North, TileMirror.None, true, TileFacing.North, 2.5f),
                 resources.GetResource("bricks_chimney_1", TileFacing.South, TileMirror.None, true, TileFacing.North, 2.5f),
                 resources.GetResource("bricks_chimney_1", TileFacing.East, TileMirror.None, true, TileFacing.North, 2.5f),
                 resources.GetResource("bricks_chimney_1", TileFacing.West, TileMirror.None, true, TileFacing.North, 2.5f),
             };
-            walls_1 = new VoxelResource[]
+            furnaceTops = new VoxelResource[]
             {
                 resources.GetResource("bricks_furnace_top_1", TileFacing.North, TileMirror.None, true, TileFacing.North, 1f),
                 resources.GetResource("bricks_furnace_top_1", TileFacing.South, TileMirror.None, true, TileFacing.North, 1f),
@@ -59,8 +59,7 @@ namespace TileEngine.Generators
 
         public static Map Create(VoxelResourceManager resources, TemplateResourceManager templates)
         {
-            var om = new RandomOutdoorMap(resources, templates);
-            return om.Create();
+            return new RandomOutdoorMap(resources, templates).Create();
         }
         public Map Create()
         {
@@ -94,8 +93,8 @@ namespace TileEngine.Generators
             var tunnel = templateResources.GetResource("cave");
             // 100*100/550 gives 18 attempts. Attempts that overlap are skipped, so fewer caves may
             // appear.
-            var mcount = map.Dx * map.Dz / 550;
-            for (var n = 0; n < mcount; n++)
+            var caveAttempts = map.Dx * map.Dz / 550;
+            for (var n = 0; n < caveAttempts; n++)
             {
                 x = Random.Range(2, map.Dx - 4 - tunnel.dx);
                 z = Random.Range(2, map.Dz - 4 - tunnel.dz);
@@ -108,8 +107,8 @@ namespace TileEngine.Generators
 
             // 10000/20 gives 500 attempts, each needing an empty 6 by 6 area on layers 0 and 1
             // around x, z.
-            var houseCount = map.Dx * map.Dz / 20;
-            for (var h = 0; h < houseCount; h++)
+            var furnaceAttempts = map.Dx * map.Dz / 20;
+            for (var h = 0; h < furnaceAttempts; h++)
             {
                 x = Random.Range(3, map.Dx - 3);
                 z = Random.Range(3, map.Dz - 3);
@@ -140,7 +139,7 @@ namespace TileEngine.Generators
                         if (Random.Range(0, 3) == 0)
                         {
                             offset = new Vector3(Random.Range(-0.5f, 0.5f), Random.Range(-0.1f, 0.1f), Random.Range(-0.5f, 0.5f));
-                            map[i, 1, j].AddTile(walls_1[Random.Range(0, walls_1.Length)], offset, false);
+                            map[i, 1, j].AddTile(furnaceTops[Random.Range(0, furnaceTops.Length)], offset, false);
                         }
                     }
                 }
@@ -150,9 +149,9 @@ namespace TileEngine.Generators
 
         private void AddRandomFurnace(int x, int z)
         {
-            var index = Random.Range(0, walls_4.Length);
-            map[x, 1, z].AddTile(walls_4[index], null, true);
-            map[x, 2, z].AddTile(walls_2[index], null, true);
+            var index = Random.Range(0, furnaces.Length);
+            map[x, 1, z].AddTile(furnaces[index], null, true);
+            map[x, 2, z].AddTile(chimneys[index], null, true);
         }
     }
 }

@@ -82,8 +82,7 @@ namespace TileEngine.Generators
 
         public static Map Create(VoxelResourceManager resources, TemplateResourceManager templates)
         {
-            RandomZombieMap map = new RandomZombieMap(resources, templates);
-            return map.Create();
+            return new RandomZombieMap(resources, templates).Create();
         }
         
         /// <summary>
@@ -157,7 +156,7 @@ namespace TileEngine.Generators
             // Both densities scale with the decoration setting; at a setting of 1 a tile gets
             // grass one time in five.
             float grassDensity = GenerationSettings.decoration*0.2f;
-            float smallGrassDensity = GenerationSettings.decoration*0.4f;
+            float foliageDensity = GenerationSettings.decoration*0.4f;
             for (int x = 0; x < map.Dx; x++)
                 for (int z = 0; z < map.Dz; z++)
                 {
@@ -185,7 +184,7 @@ namespace TileEngine.Generators
                                 tilePosition, false);
                         }
 
-                        if (UnityEngine.Random.Range(0f, 1f) <= smallGrassDensity)
+                        if (UnityEngine.Random.Range(0f, 1f) <= foliageDensity)
                         {
                             Vector3 tilePosition = new Vector3(
                                 UnityEngine.Random.Range(-0.5f, 0.5f),
@@ -237,8 +236,7 @@ namespace TileEngine.Generators
             // Placed at the sampled terrain height so the slope sits on the ground tile added
             // later.
             Vector3 p = new Vector3(0, SampleHeight(x, z), 0);
-            int tnum = UnityEngine.Random.Range(0, slopeResources.Length);
-            map[x, 1, z].AddTile(slopeResources[tnum], p, true);
+            map[x, 1, z].AddTile(slopeResources[UnityEngine.Random.Range(0, slopeResources.Length)], p, true);
         }
     }
 }
