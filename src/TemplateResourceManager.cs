@@ -74,15 +74,14 @@ public class TemplateResourceManager : MonoBehaviour
                 tileCreateFunction = GetTileRotated270(tileCreateFunction);
                 break;
         }
-        // Cells are stored with the dx axis fastest, then dy, then dz. Here x walks dz and z walks
-        // dx to match that index.
+        // Cells are stored with the dx axis fastest, then dy, then dz.
         for (int y = 0; y < asset.dy; y++)
         {
-            for (int x = 0; x < asset.dz; x++)
+            for (int z = 0; z < asset.dz; z++)
             {
-                for (int z = 0; z < asset.dx; z++)
+                for (int x = 0; x < asset.dx; x++)
                 {
-                    var cell = asset.cells[z + y * asset.dx + x * asset.dx * asset.dy];
+                    var cell = asset.cells[x + y * asset.dx + z * asset.dx * asset.dy];
                     foreach (var tile in cell.tiles)
                     {
                         VoxelResource resource = null;
@@ -115,7 +114,7 @@ public class TemplateResourceManager : MonoBehaviour
                             continue;
                         }
                         // Each offset component is mirrored around 0.5, so 0.2 becomes 0.3.
-                        var newTile = tileCreateFunction(z, y, x, asset.dx, asset.dz, 0.5f - tile.offset.x, 0.5f - tile.offset.y, 0.5f - tile.offset.z, resource);
+                        var newTile = tileCreateFunction(x, y, z, asset.dx, asset.dz, 0.5f - tile.offset.x, 0.5f - tile.offset.y, 0.5f - tile.offset.z, resource);
                         newTile.groupId = tile.groupId;
                     }
                 }

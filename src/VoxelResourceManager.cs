@@ -21,10 +21,10 @@ public class VoxelResourceManager : MonoBehaviour
     /// True to auto load resources in the resource folder.
     /// </summary>
     public bool AutoLoad = false;
-    HashSet<string> set = new HashSet<string>();
+    HashSet<string> loggedMissingNames = new HashSet<string>();
     SimpleRenderBuffer buffer;
     GreedySurfaceExtractor extractor;
-    Dictionary<int, ArrayVoxelData> rotateOptimizer;
+    Dictionary<int, ArrayVoxelData> flattenBuffers;
     private Dictionary<string, VoxelResource> resDict;
     private void Init()
     {
@@ -32,12 +32,12 @@ public class VoxelResourceManager : MonoBehaviour
         int res = (int)(32 * EngineSettings.voxelResolutionScale);
         extractor = new GreedySurfaceExtractor(res, res * 2, res);
         extractor.useLightData = true;
-        rotateOptimizer = new Dictionary<int, ArrayVoxelData>();
+        flattenBuffers = new Dictionary<int, ArrayVoxelData>();
         if (AutoLoad)
         {
-            var temp = UnityEngine.Resources.LoadAll<VoxelAsset>("Sprites/VoxelAssets");
+            var loadedAssets = UnityEngine.Resources.LoadAll<VoxelAsset>("Sprites/VoxelAssets");
             // An asset already listed in the inspector keeps that entry.
-            foreach (var asset in temp.Where(a => !Resources.Any(r => r.name.ToLowerInvariant() == a.name.ToLowerInvariant())))
+            foreach (var asset in loadedAssets.Where(a => !Resources.Any(r => r.name.ToLowerInvariant() == a.name.ToLowerInvariant())))
                 Resources.Add(new VoxelResource
                 {
                     asset = asset,
@@ -63,7 +63,7 @@ public class VoxelResourceManager : MonoBehaviour
         name = name.ToLowerInvariant();
         VoxelResource temp;
         // The cache key for a variant: name, facing, optimize flag and mirror.
-        string val = name + facing + (optimize ? 1 : 0) + mirror;
+        string variantKey = name + facing + (optimize ? 1 : 0) + mirror;
 
         if (resourceFacing.HasValue && AutoLoad && resDict.TryGetValue(name, out temp))
         {
@@ -74,7 +74,7 @@ public class VoxelResourceManager : MonoBehaviour
         }
         if (facing != TileFacing.North || mirror != TileMirror.None)
         {
-            if (resDict.TryGetValue(val, out temp))
+            if (resDict.TryGetValue(variantKey, out temp))
                 return temp;
 
         }
@@ -84,7 +84,7 @@ public class VoxelResourceManager : MonoBehaviour
             if (a == null)
             {
                 // Each missing name is logged once.
-                if (set.Add(name))
+                if (loggedMissingNames.Add(name))
                     Debug.LogError("Failed to load resource " + name);
                 return null;
             }
@@ -101,7 +101,7 @@ public class VoxelResourceManager : MonoBehaviour
         if (facing == TileFacing.North && optimize && mirror == TileMirror.None) return temp;
         if (facing == temp.facing && optimize && mirror == TileMirror.None)
         {
-            resDict[val] = temp;
+            resDict[variantKey] = temp;
             return temp;
         }
         var result = temp.CloneBase();
@@ -112,7 +112,7 @@ public class VoxelResourceManager : MonoBehaviour
         result.rotation = diff;
         result.voxelData = temp.asset.ToVoxelData(diff, mirror);
         buildMesh(result, optimize);
-        resDict[val] = result;
+        resDict[variantKey] = result;
         return result;
     }
 
@@ -148,7 +148,7 @@ public class VoxelResourceManager : MonoBehaviour
         {
             // Overlays are flattened into a dense grid reused for each size, so two overlays of
             // the same size share one buffer.
-            data = GetOtherCopy(t.voxelData);
+            data = GetFlattenBuffer(t.voxelData);
             ((ModifiedVoxelData)t.voxelData).CopyTo(data);
         }
         data.UpdateBounds(true);
@@ -180,14 +180,14 @@ public class VoxelResourceManager : MonoBehaviour
 
     }
 
-    private ArrayVoxelData GetOtherCopy(VoxelData baseData)
+    private ArrayVoxelData GetFlattenBuffer(VoxelData baseData)
     {
         // Packs the sizes into one key, 8 bits each for Dy and Dz. Values of 256 or more can
         // collide.
         int hash = (((baseData.Dx << 8) + baseData.Dy) << 8) + baseData.Dz;
         ArrayVoxelData result;
-        if (!rotateOptimizer.TryGetValue(hash, out result))
-            rotateOptimizer[hash] = result = new ArrayVoxelData(baseData.Dx, baseData.Dy, baseData.Dz);
+        if (!flattenBuffers.TryGetValue(hash, out result))
+            flattenBuffers[hash] = result = new ArrayVoxelData(baseData.Dx, baseData.Dy, baseData.Dz);
 
         return result;
     }

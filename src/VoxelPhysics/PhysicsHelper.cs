@@ -63,19 +63,16 @@ namespace VoxelPhysics
             var invDeltaY = 1f / Mathf.Abs(y2 - y1);
             var invDeltaZ = 1f / Mathf.Abs(z2 - z1);
 
-            var f = Mathf.Floor(x1);
-            var f2 = f + 1;
+            var floorX = Mathf.Floor(x1);
             // t values are fractions of the segment at which the next cell boundary on each axis
             // is crossed.
-            var t1 = (x1 > x2 ? x1 - f : f2 - x1) * invDeltaX;
+            var t1 = (x1 > x2 ? x1 - floorX : floorX + 1 - x1) * invDeltaX;
 
-            var f1 = Mathf.Floor(y1);
-            var f3 = f1 + 1;
-            var t2 = (y1 > y2 ? y1 - f1 : f3 - y1) * invDeltaY;
+            var floorY = Mathf.Floor(y1);
+            var t2 = (y1 > y2 ? y1 - floorY : floorY + 1 - y1) * invDeltaY;
 
-            var f4 = Mathf.Floor(z1);
-            var f5 = f4 + 1;
-            var t3 = (z1 > z2 ? z1 - f4 : f5 - z1) * invDeltaZ;
+            var floorZ = Mathf.Floor(z1);
+            var t3 = (z1 > z2 ? z1 - floorZ : floorZ + 1 - z1) * invDeltaZ;
 
             var oldcube_x = cube_x;
             var oldcube_y = cube_y;
