@@ -224,12 +224,12 @@ public class VoxelAsset : ScriptableObject
             applyvoxels = VoxelFunctions.Mirrored(applyvoxels);
         }
 
-        int dxIndex = this.bounds.Dx;
-        int planeIndex = this.bounds.Dx*this.bounds.Dz;
+        int rowSize = this.bounds.Dx;
+        int planeSize = this.bounds.Dx*this.bounds.Dz;
 
         sourceBounds.ForEach((x, y, z) =>
         {
-            int index = (x - this.bounds.x1) + ((z - this.bounds.z1) * dxIndex) + ((y - this.bounds.y1) * planeIndex);
+            int index = (x - this.bounds.x1) + ((z - this.bounds.z1) * rowSize) + ((y - this.bounds.y1) * planeSize);
 
             int col = dataCopy[index];
             if (col != 0)
@@ -250,8 +250,8 @@ public class VoxelAsset : ScriptableObject
 
     void Shade(int[] data, VoxelAssetPart shadePart, IntRect bounds)
     {
-        int dxIndex = this.bounds.Dx;
-        int planeIndex = this.bounds.Dx*this.bounds.Dz;
+        int rowSize = this.bounds.Dx;
+        int planeSize = this.bounds.Dx*this.bounds.Dz;
 
         // The shade part's centre offset picks the direction: positive z darkens along +z,
         // negative y darkens from the top down.
@@ -265,7 +265,7 @@ public class VoxelAsset : ScriptableObject
                     float zmul = 1.0f;
                     for (int z = bounds.z1; z <= bounds.z2; z++)
                     {
-                        int index = (x - this.bounds.x1) + ((z - this.bounds.z1)*dxIndex) + ((y - this.bounds.y1)*planeIndex);
+                        int index = (x - this.bounds.x1) + ((z - this.bounds.z1)*rowSize) + ((y - this.bounds.y1)*planeSize);
                         int col = data[index];
                         if (col != 0)
                         {
@@ -289,7 +289,7 @@ public class VoxelAsset : ScriptableObject
                 for (int z = bounds.z1 + 1; z < bounds.z2; z++) {
                     float ymul = 1.0f;
                     for (int y = bounds.y2; y >= bounds.y1; y--) {
-                        int index = (x - this.bounds.x1) + ((z - this.bounds.z1) * dxIndex) + ((y - this.bounds.y1) * planeIndex);
+                        int index = (x - this.bounds.x1) + ((z - this.bounds.z1) * rowSize) + ((y - this.bounds.y1) * planeSize);
                         int col = data[index];
                         if (col != 0) {
                             if (ymul < 1.0f) {

@@ -94,8 +94,7 @@ namespace TileEngine
                 {
                     for (pos[move] = min[move]; pos[move] <= max[move]; ++pos[move])
                     {
-                        int val = data.GetData(ox + pos[0], oy + pos[1], oz + pos[2]);
-                        if (val != 0)
+                        if (data.GetData(ox + pos[0], oy + pos[1], oz + pos[2]) != 0)
                         {
                             result++;
                             break;
