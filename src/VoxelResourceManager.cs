@@ -61,24 +61,24 @@ public class VoxelResourceManager : MonoBehaviour
         if (resDict == null)
             Init();
         name = name.ToLowerInvariant();
-        VoxelResource temp;
+        VoxelResource baseResource;
         // The cache key for a variant: name, facing, optimize flag and mirror.
         string variantKey = name + facing + (optimize ? 1 : 0) + mirror;
 
-        if (resourceFacing.HasValue && AutoLoad && resDict.TryGetValue(name, out temp))
+        if (resourceFacing.HasValue && AutoLoad && resDict.TryGetValue(name, out baseResource))
         {
             // This overrides the stored facing of the shared base entry, which changes the
             // rotation of variants built afterwards. A name not loaded yet takes it when loaded.
-            temp.facing = resourceFacing.Value;
-            temp.scale = resourceScale;
+            baseResource.facing = resourceFacing.Value;
+            baseResource.scale = resourceScale;
         }
         if (facing != TileFacing.North || mirror != TileMirror.None)
         {
-            if (resDict.TryGetValue(variantKey, out temp))
-                return temp;
+            if (resDict.TryGetValue(variantKey, out baseResource))
+                return baseResource;
 
         }
-        if (!resDict.TryGetValue(name, out temp))
+        if (!resDict.TryGetValue(name, out baseResource))
         {
             var a = UnityEngine.Resources.Load<VoxelAsset>(name);
             if (a == null)
@@ -88,29 +88,29 @@ public class VoxelResourceManager : MonoBehaviour
                     Debug.LogError("Failed to load resource " + name);
                 return null;
             }
-            temp = new VoxelResource
+            baseResource = new VoxelResource
             {
                 asset = a,
                 facing = resourceFacing.HasValue && AutoLoad ? resourceFacing.Value : TileFacing.North,
                 name = name,
                 scale = resourceScale
             };
-            resDict.Add(name, temp);
-            buildMesh(temp, !renderBottoms);
+            resDict.Add(name, baseResource);
+            buildMesh(baseResource, !renderBottoms);
         }
-        if (facing == TileFacing.North && optimize && mirror == TileMirror.None) return temp;
-        if (facing == temp.facing && optimize && mirror == TileMirror.None)
+        if (facing == TileFacing.North && optimize && mirror == TileMirror.None) return baseResource;
+        if (facing == baseResource.facing && optimize && mirror == TileMirror.None)
         {
-            resDict[variantKey] = temp;
-            return temp;
+            resDict[variantKey] = baseResource;
+            return baseResource;
         }
-        var result = temp.CloneBase();
+        var result = baseResource.CloneBase();
 
         // Rotation is relative to the resource's own facing. The enum values are subtracted
         // directly.
-        var diff = facing - temp.facing;
+        var diff = facing - baseResource.facing;
         result.rotation = diff;
-        result.voxelData = temp.asset.ToVoxelData(diff, mirror);
+        result.voxelData = baseResource.asset.ToVoxelData(diff, mirror);
         buildMesh(result, optimize);
         resDict[variantKey] = result;
         return result;

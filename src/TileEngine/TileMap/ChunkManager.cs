@@ -80,7 +80,7 @@ namespace TileEngine.TileMap
             {
                 int offsz = z*chunkSize;
                 // Trims edge chunks; e.g. map Dz 10 with chunkSize 4 gives widths 4, 4, 2.
-                int zz = Mathf.Min(chunkSize, _map.Dz - offsz);
+                int chunkDz = Mathf.Min(chunkSize, _map.Dz - offsz);
 
                 for (int y = 0; y < _dy; y++)
                 {
@@ -88,17 +88,17 @@ namespace TileEngine.TileMap
                     {
                         int offsx = x*chunkSize;
 
-                        int xx = Mathf.Min(chunkSize, _map.Dx - offsx);
+                        int chunkDx = Mathf.Min(chunkSize, _map.Dx - offsx);
 
-                        Chunk c = new Chunk(_map, offsx, y, offsz, xx, 1, zz);
+                        Chunk c = new Chunk(_map, offsx, y, offsz, chunkDx, 1, chunkDz);
                         SetChunk(x, y, z, c);
 
-                        for (int xx1 = 0; xx1 < xx; xx1++)
+                        for (int cx = 0; cx < chunkDx; cx++)
                         {
-                            for (int zz1 = 0; zz1 < zz; zz1++)
+                            for (int cz = 0; cz < chunkDz; cz++)
                             {
                                 // Each map cell keeps a back reference to its own chunk.
-                                _map[offsx + xx1, y, offsz + zz1].chunk = c;
+                                _map[offsx + cx, y, offsz + cz].chunk = c;
                             }
                         }
                     }
