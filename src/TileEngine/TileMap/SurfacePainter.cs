@@ -53,7 +53,7 @@ namespace TileEngine.TileMap
 			foreach (KeyValuePair<int,int> pair in storage)
 			{
 				int key = pair.Key;
-				// Unpacks the GetKey key: z from bit 20, y from bits 10 to 19, x from bits 0
+				// Unpacks the GetKey value: z from bit 20, y from bits 10 to 19, x from bits 0
 				// to 9.
 				int z = key >> 20;
 				int y = (key >> 10) % 1024;

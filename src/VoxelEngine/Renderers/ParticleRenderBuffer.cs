@@ -45,7 +45,7 @@ namespace VoxelEngine.Renderers
             mesh.uv = uvs.ToArray();
             mesh.normals = normals.ToArray();
             // The indices run 0..n-1, one per point, and are set with SetIndices because they are
-            // not indices.
+            // not triangles.
             mesh.SetIndices(indices.ToArray(), MeshTopology.Points, 0);
         }
 
